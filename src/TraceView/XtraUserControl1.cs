@@ -42,7 +42,6 @@ namespace PLCWinForm.TraceView
         long _lastIndex = 0;
         long _lastTime = 0;
         double _lastFPSUpdateTime;
-        SensorDataGenerator _dataGenerator;
         SqlDataReader _reader;
         TRACE_INFO_PLC _info = new TRACE_INFO_PLC(String.Empty);
 

@@ -1,5 +1,5 @@
 using CsP6_EthernetStructDefine;
-using CsPublicWinForms.EtherNet_LX6.EthernetOperCfg;
+using PLCWinForm.EtherNet_LX6.EhternetOperCfg;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
