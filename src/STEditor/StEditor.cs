@@ -1901,7 +1901,7 @@ namespace PLCWinForm.STEditor
 
             if (PlcBridge.ManageWrapper.plcCore_addDefaultSingleMapVarsAddrInfo(nType, strExternVarName, strExternVarType) < 0)
             {
-                PlcBridge.ManageWrapper.showMessageBox(Languange.GetString("MSG_40006", "PLCWinForm", "STR"), (int)MessageType.MT_WARNING);
+                PlcBridge.ManageWrapper.showMessageBox(Languange.GetString("MSG_40006", "PLCWinForm", "MSG"), (int)MessageType.MT_WARNING);
             }
         }
 
