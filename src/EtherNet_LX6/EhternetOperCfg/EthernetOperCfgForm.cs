@@ -194,7 +194,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
         #region *************************************公共方法
 
         /// <summary>
-        /// Returns the position of the cell's value in its own item list, or -1 for a null cell or
+        /// Returns the position of the cell's value in its column's item list, or -1 for a null cell or
         /// a value that is not found. When a DataSource is set, items are compared through the
         /// ValueMember property ("Value" when ValueMember is null), read by reflection.
         /// </summary>
@@ -206,7 +206,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             }
             if (comboCell.DataSource == null)
             {
-                return comboCell.Items.IndexOf(comboCell.Value);
+                return ((DataGridViewComboBoxColumn)comboCell.OwningColumn).Items.IndexOf(comboCell.Value);
             }
 
             IEnumerable itemSource = comboCell.DataSource as IEnumerable;
@@ -353,6 +353,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                         cell.Value = _dataGridView1.Rows[index].Cells[6].Value;
                     }
                     _dataGridView1.Rows[index].Cells[6] = cell;
+                    // Mono's cell setter inserts the new cell before the old one instead of replacing it; drop the old one.
+                    if (_dataGridView1.Rows[index].Cells.Count > _dataGridView1.ColumnCount) _dataGridView1.Rows[index].Cells.RemoveAt(7);
                 }
                 // Non-periodic rows show an empty, locked, grey cycle cell, matching what
                 // ComboBox_SelectedIndexChanged does for edge trigger.
@@ -637,9 +639,9 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
         {
             if (_dataGridView1.SelectedCells.Count > 0)
             {
-                DataGridViewCell selectedCell = _dataGridView1.SelectedCells[0];
-                // Only the first selected cell counts, and only when it is the cell whose button
-                // was pressed.
+                DataGridViewCell selectedCell = _dataGridView1.CurrentCell;
+                // Only the current cell counts, and only when it is the cell whose button was
+                // pressed. (Mono updates the selection only after the cell's mouse-down.)
                 if (selectedCell == sender)
                 {
                     string sVarName = string.Empty;
@@ -659,7 +661,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
 
                         int nIndex = GetSelectedComboBoxIndex(_dataGridView1.Rows[rowIndex].Cells[columnIndex - 3] as DataGridViewComboBoxCell);
 
-                        // These indices are positions in the function cell's own item list. In the
+                        // These indices are positions in the function column's item list. In the
                         // eight-item list, 2, 3, 5 and 7 are the register functions (0x03, 0x04,
                         // 0x06, 0x10). Register functions accept no BOOL or BYTE variable, and
                         // coil functions accept no REAL or LREAL.
@@ -930,8 +932,9 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 for (int i = 0; i < _dataGridView1.Rows.Count; i++)
                 {
                     // Every row paint rewrites all sequence numbers, so inserting, moving and
-                    // deleting rows never leaves gaps in column 0.
-                    _dataGridView1.Rows[i].Cells[0].Value = (i + 1).ToString();
+                    // deleting rows never leaves gaps in column 0. Only a changed number is written:
+                    // under Mono every write repaints the row, which would paint again without end.
+                    if (_dataGridView1.Rows[i].Cells[0].Value?.ToString() != (i + 1).ToString()) _dataGridView1.Rows[i].Cells[0].Value = (i + 1).ToString();
                 }
             }
         }
@@ -1575,10 +1578,10 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 if (MessageBox.Show(Languange.GetString("MSG_36001", "PLCWinForm","MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OKCancel, MessageBoxIcon.Information) == DialogResult.OK)
                 {
                     _isDataChangeInMonitoring = true;
-                    DialogResult = DialogResult.OK;
                     // This is set before Close so that EthernetCfgForm_FormClosing does not ask a
                     // second time.
                     _isBtuClick = true;
+                    DialogResult = DialogResult.OK;
                     Close();
                 }
                 else
@@ -1589,8 +1592,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             }
             else
             {
-                DialogResult = DialogResult.OK;
                 _isBtuClick = true;
+                DialogResult = DialogResult.OK;
                 Close();
             }
         }
@@ -1732,8 +1735,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             {
                 if (MessageBox.Show(Languange.GetString("MSG_36006", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OKCancel, MessageBoxIcon.Information) == DialogResult.OK)
                 {
-                    DialogResult = DialogResult.Cancel;
                     _isBtuClick = true;
+                    DialogResult = DialogResult.Cancel;
                     Close();
                 }
                 else
@@ -2002,6 +2005,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     cell.Value = _dataGridView1.Rows[updateCellEven.RowIndex].Cells[6].Value;
                 }
                 _dataGridView1.Rows[updateCellEven.RowIndex].Cells[6] = cell;
+                if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells.Count > _dataGridView1.ColumnCount) _dataGridView1.Rows[updateCellEven.RowIndex].Cells.RemoveAt(7);
             }
             else
             {
@@ -2023,6 +2027,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                         );
                     cell.Value = _dataGridView1.Rows[updateCellEven.RowIndex].Cells[6].Value;
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[6] = cell;
+                    if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells.Count > _dataGridView1.ColumnCount) _dataGridView1.Rows[updateCellEven.RowIndex].Cells.RemoveAt(7);
                 }
             }
             return true;
@@ -2654,9 +2659,9 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 bool isBit = false;
 
                 // 功能码索引
-                int nIndex = (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex] as DataGridViewComboBoxCell).Items.IndexOf(functionCode);
-                // The index comes from this cell's own item list. For slave 0 rows that is the
-                // four-item write list, not the full eight.
+                int nIndex = funCodeColumn.Items.IndexOf(functionCode);
+                // The index comes from the column's eight-item list, also for slave 0 rows, whose
+                // cell lists only the four write functions.
                 if (nIndex == 2 || nIndex == 3 || nIndex == 5 || nIndex == 7)
                 {
                     vartypes.Add("REAL");

@@ -428,8 +428,8 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 						if (MessageBox.Show(Languange.GetString("MSG_36001", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk) == DialogResult.OK)
 						{
 							_dataIsChangedInMonitoring = true;
-							base.DialogResult = DialogResult.OK;
 							_isBtuClick = true;
+							base.DialogResult = DialogResult.OK;
 							Close();
 						}
 						else
@@ -439,8 +439,8 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 					}
 					else
 					{
-						base.DialogResult = DialogResult.OK;
 						_isBtuClick = true;
+						base.DialogResult = DialogResult.OK;
 						Close();
 					}
 				}
@@ -456,8 +456,8 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				{
 					return;
 				}
-				base.DialogResult = DialogResult.Cancel;
 				_isBtuClick = true;
+				base.DialogResult = DialogResult.Cancel;
 				Close();
 			}
 			base.DialogResult = DialogResult.Cancel;
