@@ -1204,9 +1204,52 @@ namespace PLCWinForm.TraceView
             }
             return 0;
         }
+        /// <summary>
+        /// Writes the samples recorded in the temp database as CSV: a header of Time and each
+        /// series' name, then one row per sample in time order. Time is in ticks like the other
+        /// exports; numbers use the invariant culture so the separator stays unambiguous.
+        /// </summary>
         public void SaveDataToCsv(String sFileName)
         {
-
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            StringBuilder sb = new StringBuilder("Time");
+            foreach (var s in this._info.ListSeries)
+            {
+                sb.Append("," + s.Name);
+            }
+            sb.AppendLine();
+            if (_sGuid != String.Empty)
+            {
+                try
+                {
+                    lock (_syncDb)
+                    {
+                        string filePath = System.IO.Path.GetTempPath() + "\\lanvariaTemp\\" + _sGuid + ".sqlite";
+                        using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + filePath + ";Version=3;"))
+                        {
+                            conn.Open();
+                            using (SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM TestTable ORDER BY Timestamp", conn))
+                            using (SQLiteDataReader reader = cmd.ExecuteReader())
+                            {
+                                while (reader.Read())
+                                {
+                                    sb.Append(reader.GetDouble(0).ToString(inv));
+                                    for (int j = 0; j < this._info.ListSeries.Count && j + 1 < reader.FieldCount - 1; j++)
+                                    {
+                                        sb.Append("," + (reader.IsDBNull(j + 1) ? "" : reader.GetDouble(j + 1).ToString(inv)));
+                                    }
+                                    sb.AppendLine();
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("save csv errrror: " + ex.Message);
+                }
+            }
+            File.WriteAllText(sFileName, sb.ToString(), Encoding.UTF8);
         }
         public void SaveDataToPng( String sFileName)
         {
@@ -1436,7 +1479,7 @@ namespace PLCWinForm.TraceView
             double dAve = 0, dSum = 0,  dMax = 0, dMin = 100000000, tmpTottime = 0,dTemp=0, dDev=0;
             for (int i = 0; i < _nextPointIndex; i++)
             {
-                dSum += _times[i] - tmpTottime;
+                dSum += _times[i] - (i > 0 ? _times[i - 1] : tmpTottime);
             }
             if (_nextPointIndex != 0)
             {
@@ -1454,7 +1497,7 @@ namespace PLCWinForm.TraceView
                 {
                     dMin = Math.Min(dMin, tmp);
                 }
-                dDev = Math.Pow(tmp - dAve,2);
+                dDev += Math.Pow(tmp - dAve,2);
             }
 
             double dStandDev = 0;
@@ -1500,11 +1543,11 @@ namespace PLCWinForm.TraceView
                                 // 执行SQL查询
                                 try
                                 {
-                                    SQLiteDataReader reader = cmd.ExecuteReader();
+                                    using SQLiteDataReader reader = cmd.ExecuteReader();
                                     while (reader.Read())
                                     {
                                         Console.WriteLine("statics:" + reader.GetFloat(0));
-                                        listData.Add(reader.GetFloat(0));
+                                        listData.Add(reader.GetDouble(0));
                                     }
                                     reader.Close();
                                 }
@@ -2012,6 +2055,7 @@ namespace PLCWinForm.TraceView
                                     // for a long batch.
                                     if (!this._generatingEnabled)
                                     {
+                                        lock (_syncData) _bufferData.InsertRange(0, tmpBufferData.GetRange(i, tmpBufferData.Count - i)); // Stop writes the rest
                                         break;
                                     }
                                     using (SQLiteCommand cmd = new SQLiteCommand(insertQuery + sParaestParame, conn))
@@ -2357,12 +2401,12 @@ namespace PLCWinForm.TraceView
                                 int i = 0;
                                 while (reader.Read())
                                 {
-                                    double t = reader.GetFloat(0);
+                                    double t = reader.GetDouble(0);
                                     if (t == 0 || t < dLeftValue)
                                     {
                                         Console.WriteLine("get info : " + t + "  " + dLeftValue);
                                     }
-                                    listTime.Add(reader.GetFloat(0));
+                                    listTime.Add(reader.GetDouble(0));
                                     for (int j = 0; j < listData.Count; ++j)
                                     {
                                         // FieldCount also counts Timestamp and Level. With 3
@@ -2372,7 +2416,7 @@ namespace PLCWinForm.TraceView
                                         {
                                             break;
                                         }
-                                        double val = reader.GetFloat(j + 1);
+                                        double val = reader.GetDouble(j + 1);
                                         GetNewValue(ref val);
                                         listData[j].Add(val);
                                     }
@@ -2534,14 +2578,14 @@ namespace PLCWinForm.TraceView
                                 int i = 0;
                                 while (reader.Read())
                                 {
-                                    listTime.Add(reader.GetFloat(0));
+                                    listTime.Add(reader.GetDouble(0));
                                     for (int j = 0; j < listData.Count; ++j)
                                     {
                                         if (j + 1 >= reader.FieldCount - 1)
                                         {
                                             break;
                                         }
-                                        double val = reader.GetFloat(j + 1);
+                                        double val = reader.GetDouble(j + 1);
                                         GetNewValue(ref val);
                                         listData[j].Add(val);
                                     }
