@@ -2454,7 +2454,7 @@ namespace PLCWinForm.STEditor
                     // prefix (lexem.Length characters) already sits left of the caret and is
                     // replaced by the insert, so the caret moves by moveIndex - lexem.Length.
                     // Example: typed "IF", '^' at index 3 of "IF ^ THEN" gives a move of 1.
-                    moveX += ((moveIndex - lexem.Length));
+                    moveX += ((moveIndex - (lexem?.Length ?? 0)));
 
                     strAuto = strAuto.Remove(indexFlag, 1);
                     _currentPoint.X += moveX;

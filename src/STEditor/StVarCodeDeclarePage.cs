@@ -660,8 +660,8 @@ namespace PLCWinForm.STEditor
                 {
                     if (sValue[0] == '-')
                     {
-                        sMinVal = "1.797693134862315E+308";
-                        sMaxVal = "2.225073858507202E-308";
+                        sMinVal = "-1.797693134862315E+308";
+                        sMaxVal = "-2.225073858507202E-308";
                     }
                     else
                     {
@@ -672,8 +672,8 @@ namespace PLCWinForm.STEditor
                     // whatever the Windows regional settings are.
                     double dLRealVal = double.Parse(sValue, System.Globalization.CultureInfo.InvariantCulture);
                     if (double.IsInfinity(dLRealVal) || double.IsNaN(dLRealVal) ||
-                        (dLRealVal < double.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture))
-                        || (dLRealVal > double.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture)))
+                        (dLRealVal < double.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture) && dLRealVal != 0)
+                        || (dLRealVal > double.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture) && dLRealVal != 0))
                     {
                         throw new ArgumentOutOfRangeException();
                     }
@@ -682,8 +682,8 @@ namespace PLCWinForm.STEditor
                 {
                     if (sValue[0] == '-')
                     {
-                        sMinVal = "3.402823E+38";
-                        sMaxVal = "1.175495E-38";
+                        sMinVal = "-3.402823E+38";
+                        sMaxVal = "-1.175495E-38";
                     }
                     else
                     {
@@ -692,8 +692,8 @@ namespace PLCWinForm.STEditor
                     }
                     float fRealVal = float.Parse(sValue, System.Globalization.CultureInfo.InvariantCulture);
                     if (float.IsInfinity(fRealVal) || float.IsNaN(fRealVal) ||
-                        (fRealVal < float.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture))
-                        || (fRealVal > float.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture)))
+                        (fRealVal < float.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture) && fRealVal != 0)
+                        || (fRealVal > float.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture) && fRealVal != 0))
                     {
                         throw new ArgumentOutOfRangeException();
                     }
@@ -703,7 +703,7 @@ namespace PLCWinForm.STEditor
                     return -4;
                 }
             }
-            catch (ArgumentOutOfRangeException)
+            catch (Exception e) when (e is ArgumentOutOfRangeException || e is OverflowException)
             {
                 sMsgError = "请输入±" + sMinVal + "~±" + sMaxVal + "之间的浮点数";
                 return -3;
