@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using System.Xml;
+using CsP6_EthernetStructDefine;
 using PLCWinForm.EtherNet_LX6.EhternetOperCfg;
 using PLCWinForm.EtherNet_LX6.EthernetCfg;
 using PLCWinForm.STEditor;
@@ -24,8 +26,10 @@ namespace PLCWinForm.Example
     {
         readonly TextBox _output = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Bottom, Height = 110, WordWrap = false };
         readonly CheckBox _readOnly = new CheckBox { Text = "Read-only", AutoSize = true };
-        readonly CheckBox _monitoring = new CheckBox { Text = "Monitoring", AutoSize = true };
-        readonly XtraUserControl1 _trace = new XtraUserControl1 { Dock = DockStyle.Fill };
+        // The PLC's monitoring state, as the core reports it (the stand-in's project file).
+        readonly CheckBox _monitoring = new CheckBox { Text = "Monitoring", AutoSize = true, AutoCheck = false, Checked = PlcBridge.ManageWrapper.PLCDataControl_IsPrgMonitoring() };
+        readonly XtraUserControl1 _trace = new XtraUserControl1();
+        readonly Panel _charts = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
         readonly STEditor.STEditor _pou = new STEditor.STEditor("Main", StEditor.PouTypeFrame.PLC_FRAME_PROGRAM);
         readonly TextBox _find = new TextBox { Text = "nCount", Width = 120 };
         readonly TextBox _replace = new TextBox { Text = "nCycles", Width = 120 };
@@ -68,8 +72,7 @@ namespace PLCWinForm.Example
             if (form.ShowDialog(this) != DialogResult.OK) return;
             string xml = null;
             form.GetFormStructData(ref xml);
-            _linkXml = xml;
-            Show(xml);
+            Store(xml, FORM_TYPE.LINK_CFG_FORM);
         }
 
         void OpenOperations()
@@ -86,7 +89,28 @@ namespace PLCWinForm.Example
             if (form.ShowDialog(this) != DialogResult.OK) return;
             string xml = null;
             form.GetFormStructData(ref xml);
-            Show(xml);
+            Store(xml, FORM_TYPE.OPER_CFG_FORM);
+        }
+
+        // Keeps one whole link: a dialog's result is merged into it, the part it edits only.
+        void Store(string xml, FORM_TYPE part)
+        {
+            if (_linkXml == null)
+            {
+                _linkXml = xml;
+            }
+            else
+            {
+                var link = new XmlDocument();
+                link.LoadXml(_linkXml);
+                var result = new XmlDocument();
+                result.LoadXml(xml);
+                var data = default(Ethernet_LINK_T);
+                XmlStructConverter.XMLToStruct(result, ref data);
+                XmlStructConverter.GetXML(ref link, ref data, part);
+                _linkXml = link.OuterXml;
+            }
+            Show("Dialog result:\n" + xml + "\n\nLink:\n" + _linkXml);
         }
 
         TabPage TracePage()
@@ -94,14 +118,15 @@ namespace PLCWinForm.Example
             var page = new TabPage("Trace");
             _trace.InitChart(File.ReadAllText("trace.xml"));
             _trace.SetGuid("Trace1", Guid.NewGuid().ToString("N"));
-            _trace.Resize += (s, e) => _trace.ChangeSize(_trace.Height, _trace.Width);
-            page.Controls.Add(_trace);
+            _charts.Controls.Add(_trace);
+            _charts.Resize += (s, e) => LayOutCharts();
+            page.Controls.Add(_charts);
             page.Controls.Add(Bar(
                 Button("Start", _trace.Start),
                 Button("Stop", _trace.Stop),
                 Button("Clear", _trace.ClearData),
-                Button("One chart", () => _trace.SwitchChannel(true)),
-                Button("Chart per series", () => _trace.SwitchChannel(false)),
+                Button("One chart", () => { _trace.SwitchChannel(true); LayOutCharts(); }),
+                Button("Chart per series", () => { _trace.SwitchChannel(false); LayOutCharts(); }),
                 Button("Auto-scroll", _trace.AutoScroll),
                 Button("Save database...", () => SaveAs("SQLite|*.sqlite", f => _trace.SaveDataToDb(f))),
                 Button("Load database...", LoadDatabase),
@@ -111,6 +136,10 @@ namespace PLCWinForm.Example
                 Button("Statistics", ShowStatistics)));
             return page;
         }
+
+        // The control sizes itself from what it is given: in chart-per-series mode it grows
+        // taller than the panel, which then scrolls.
+        void LayOutCharts() => _trace.ChangeSize(_charts.ClientSize.Height, _charts.ClientSize.Width - SystemInformation.VerticalScrollBarWidth);
 
         TabPage EditorPage()
         {
