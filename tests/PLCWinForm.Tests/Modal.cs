@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -10,7 +12,7 @@ namespace PLCWinForm.Tests
 {
     /// <summary>
     /// Answers the modal dialogs that an action opens, as a user would, and records what each
-    /// showed: a message box's text, or another dialog's title.
+    /// showed: a message box's text, or another dialog's title. Also pumps the message loop.
     /// </summary>
     public static class Modal
     {
@@ -22,7 +24,7 @@ namespace PLCWinForm.Tests
         {
             var seen = new List<string>();
             var handled = new HashSet<Form>();
-            var timer = new Timer { Interval = 30 };
+            var timer = new System.Windows.Forms.Timer { Interval = 30 };
             timer.Tick += (s, e) =>
             {
                 for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
@@ -50,6 +52,18 @@ namespace PLCWinForm.Tests
                 timer.Dispose();
             }
             return seen;
+        }
+
+        /// <summary>Runs the message loop until the condition holds or the time is up; returns the condition.</summary>
+        public static bool Pump(Func<bool> until, int maxMs = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!until() && watch.ElapsedMilliseconds < maxMs)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            return until();
         }
 
         /// <summary>An answer that closes the dialog with the given result.</summary>

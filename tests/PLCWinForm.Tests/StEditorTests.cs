@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -57,15 +56,7 @@ namespace PLCWinForm.Tests
             return view;
         }
 
-        static void Pump(Func<bool> until, int maxMs = 5000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!until() && sw.ElapsedMilliseconds < maxMs)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
+        static void Pump(Func<bool> until, int maxMs = 5000) => Modal.Pump(until, maxMs);
 
         static readonly PropertyInfo BeginBlock = typeof(ConfigLexem).GetProperty("BeginBlock", BindingFlags.NonPublic | BindingFlags.Instance);
 

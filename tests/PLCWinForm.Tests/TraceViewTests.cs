@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -85,16 +84,7 @@ namespace PLCWinForm.Tests
             return view;
         }
 
-        static void Pump(Func<bool> until, int maxMs = 5000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!until() && sw.ElapsedMilliseconds < maxMs)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-            Assert.True(until(), "timed out");
-        }
+        static void Pump(Func<bool> until, int maxMs = 5000) => Assert.True(Modal.Pump(until, maxMs), "timed out");
 
         /// <summary>In-memory samples: times (ticks) and one value list per series.</summary>
         static (double[] t, double[][] v) Samples(XtraUserControl1 view)
