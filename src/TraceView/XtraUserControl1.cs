@@ -1574,8 +1574,8 @@ namespace PLCWinForm.TraceView
         }
         /// <summary>
         /// listData[0] holds all in-memory times joined with commas. listData[i + 1] holds the last
-        /// 1000 samples, at most, of _listV[i]. One slot is added per series, and _listV is indexed
-        /// into those slots.
+        /// 1000 samples, at most, of _listV[i], for each series of _info; arrays of series that a
+        /// ReShowChart dropped are left out.
         /// </summary>
         public void GetStatistics(ref List<string> listData)
         {
@@ -1598,7 +1598,7 @@ namespace PLCWinForm.TraceView
                 string strData = string.Empty;
                 listData.Add(strData);
             }
-            for (int i = 0; i < _listV.Count; i++)
+            for (int i = 0; i < _info.ListSeries.Count; i++)
             {
                 for (int j = _nextPointIndex > 1000 ? _nextPointIndex - 1000 : 0; j < _nextPointIndex; ++j)
                 {

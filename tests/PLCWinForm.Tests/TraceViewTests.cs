@@ -347,6 +347,21 @@ namespace PLCWinForm.Tests
             }
         }
 
+        [Fact]
+        public void ExportAfterReShowChartWithFewerSeriesHoldsTheCurrentSeries()
+        {
+            var view = Record(View(), 20);
+            view.ReShowChart(TraceXml((Names[0], 0, 1, true), (Names[1], 1, 2, true), (Names[2], 3, 3, true)));
+            Record(view, 20);
+            string xml = Temp(".xml");
+            Assert.Equal(0, view.SaveDataToXml(xml));
+            var doc = new XmlDocument();
+            doc.Load(xml);
+            var vars = doc.GetElementsByTagName("Variables").Cast<XmlElement>().ToList();
+            Assert.Equal(Names.Take(3), vars.Select(e => e["VariableName"].InnerText));
+            Assert.All(vars, e => Assert.NotEqual("", e["Values"].InnerText));
+        }
+
         // Job 19
         [Fact]
         public void StatisticsAnswerFromTheRecordedSamples()
