@@ -67,7 +67,7 @@ namespace PLCWinForm.Example
         {
             var form = new EthernetCfgForm();
             if (_linkXml != null) form.LoadFormData(_linkXml);
-            form.FormSetReadOnly(_readOnly.Checked);
+            if (_readOnly.Checked) form.FormSetReadOnly(true);
             form.SetMonitoring(_monitoring.Checked);
             if (form.ShowDialog(this) != DialogResult.OK) return;
             string xml = null;
@@ -84,7 +84,7 @@ namespace PLCWinForm.Example
             }
             var form = new EthernetOperCfgForm();
             form.LoadFormData(_linkXml);
-            form.FormSetReadOnly(_readOnly.Checked);
+            if (_readOnly.Checked) form.FormSetReadOnly(true);
             form.SetMonitoring(_monitoring.Checked);
             if (form.ShowDialog(this) != DialogResult.OK) return;
             string xml = null;
@@ -125,6 +125,7 @@ namespace PLCWinForm.Example
                 Button("Start", _trace.Start),
                 Button("Stop", _trace.Stop),
                 Button("Clear", _trace.ClearData),
+                Button("Reload trace.xml", () => _trace.ReShowChart(File.ReadAllText("trace.xml"))),
                 Button("One chart", () => { _trace.SwitchChannel(true); LayOutCharts(); }),
                 Button("Chart per series", () => { _trace.SwitchChannel(false); LayOutCharts(); }),
                 Button("Auto-scroll", _trace.AutoScroll),
@@ -148,7 +149,7 @@ namespace PLCWinForm.Example
             _pou.BodyPage.CodePage.Text = File.ReadAllText("Main.body.st");
             _pou.HostRequest += (s, e) => Show("The editor asks the host: " + e.Kind + " " + e.Name + " " + e.DataType);
             _pou.BodyPage.CodePage.OnVarSelected = (name, scope, action, flag) => Show("Add to monitor: " + name);
-            _monitoring.CheckedChanged += (s, e) => _pou.BodyPage.CodePage.IsMonitor = _monitoring.Checked;
+            _pou.BodyPage.CodePage.IsMonitor = _monitoring.Checked;
             page.Controls.Add(_pou);
             page.Controls.Add(Bar(_find, Button("Find next", () => Search(false, false)), Button("Find all", () => Search(true, false)),
                 _replace, Button("Replace", () => Search(false, true)), Button("Replace all", () => Search(true, true))));

@@ -211,6 +211,18 @@ namespace PLCWinForm.Tests
                 c => Assert.False(c.Enabled));
         }
 
+        // Job 5: opened as the host opens an unlocked dialog (no FormSetReadOnly call), a loaded
+        // link enables the boxes of its protocol only.
+        [Fact]
+        public void LoadedLinkEnablesTheBoxesOfItsProtocol()
+        {
+            string[] boxes = { "_panelIpAddress", "_edtTimeOut", "_edtMaxNet", "_edtElement", "_btnElement" };
+            Open(MasterLink.Replace("EnCtrl=\"true\"", "EnCtrl=\"false\""));
+            Assert.Equal(new[] { true, true, false, false, false }, boxes.Select(b => Get<Control>(b).Enabled));
+            Open(MasterLink.Replace("Protocol=\"0\"", "Protocol=\"1\""));
+            Assert.Equal(new[] { false, false, true, true, true }, boxes.Select(b => Get<Control>(b).Enabled));
+        }
+
         // Job 5: while monitoring, a changed link needs confirmation; Cancel keeps the dialog.
         [Fact]
         public void MonitoringAsksBeforeApplyingAChange()
