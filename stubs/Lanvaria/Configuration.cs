@@ -17,7 +17,7 @@
 // FormatType names: Text, Keyword, Comment, String, Number, Operator, UserLexem1, UserLexem2, UserLexem3.
 // Every keyword, lexem and block becomes one ConfigLexem in Language.Lexems. A ConfigLexem whose begin starts
 // with a letter or '_' is a word (highlighted with its end word); any other begin starts a block. Words
-// compare case-insensitively unless caseSensitive="true". A missing or unreadable file gives no languages,
+// compare case-insensitively unless caseSensitive="true". A missing file gives no languages,
 // and ApplyConfiguration then gives an empty language.
 using System;
 using System.Collections;
@@ -52,9 +52,8 @@ namespace Lanvaria.Windows.Forms.Edit.Implementation.Config
 
     public class ConfigLanguage
     {
-        internal ConfigLanguage(string name, bool caseSensitive)
+        internal ConfigLanguage(bool caseSensitive)
         {
-            Name = name;
             CaseSensitive = caseSensitive;
             ResetCaches();
         }
@@ -62,7 +61,6 @@ namespace Lanvaria.Windows.Forms.Edit.Implementation.Config
         /// <summary>The IConfigLexem list the lexer works from; rebuilt caches take effect at ResetCaches.</summary>
         public ArrayList Lexems { get; } = new ArrayList();
 
-        internal string Name { get; }
         internal bool CaseSensitive { get; }
         internal FormatType NumberType { get; set; } = FormatType.Text;
         internal Dictionary<FormatType, KeyValuePair<Color, bool>> Formats { get; } = new Dictionary<FormatType, KeyValuePair<Color, bool>>();
@@ -134,21 +132,14 @@ namespace Lanvaria.Windows.Forms.Edit.Implementation.IO
             {
                 return;
             }
-            try
+            var doc = new XmlDocument();
+            doc.Load(path);
+            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
             {
-                var doc = new XmlDocument();
-                doc.Load(path);
-                foreach (XmlNode node in doc.DocumentElement.ChildNodes)
+                if (node is XmlElement el && el.Name == "language")
                 {
-                    if (node is XmlElement el && el.Name == "language")
-                    {
-                        _languages[el.GetAttribute("name")] = el;
-                    }
+                    _languages[el.GetAttribute("name")] = el;
                 }
-            }
-            catch (XmlException)
-            {
-                _languages.Clear();
             }
         }
 
@@ -156,9 +147,9 @@ namespace Lanvaria.Windows.Forms.Edit.Implementation.IO
         {
             if (name == null || !_languages.TryGetValue(name, out XmlElement el))
             {
-                return new ConfigLanguage(name ?? string.Empty, false);
+                return new ConfigLanguage(false);
             }
-            var lang = new ConfigLanguage(name, el.GetAttribute("caseSensitive") == "true");
+            var lang = new ConfigLanguage(el.GetAttribute("caseSensitive") == "true");
             foreach (XmlNode node in el.ChildNodes)
             {
                 if (!(node is XmlElement item))

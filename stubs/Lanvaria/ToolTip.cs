@@ -1,6 +1,6 @@
 // Stand-in for the context tooltip of the Lanvaria edit control (EditControl.m_tip): a plain box drawn
 // inside the edit control near the mouse, filled with ContextTooltipBackgroundBrush and framed with
-// ContextTooltipBorderColor (system tooltip colours and a 3D frame when the XP style flags are set).
+// ContextTooltipBorderColor.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -19,15 +19,7 @@ namespace Lanvaria.Windows.Forms.Rendering
             _host = host;
             _box.Paint += (s, e) =>
             {
-                var rect = new Rectangle(0, 0, _box.Width - 1, _box.Height - 1);
-                if (UseXPStyleBorder)
-                {
-                    ControlPaint.DrawBorder3D(e.Graphics, _box.ClientRectangle, Border3DStyle.Etched);
-                }
-                else
-                {
-                    using (var pen = new Pen(_border)) e.Graphics.DrawRectangle(pen, rect);
-                }
+                using (var pen = new Pen(_border)) e.Graphics.DrawRectangle(pen, 0, 0, _box.Width - 1, _box.Height - 1);
             };
             host.Controls.Add(_box);
         }
@@ -41,7 +33,7 @@ namespace Lanvaria.Windows.Forms.Rendering
         internal void Show(string text, Point at, Color back, Color border)
         {
             _border = border;
-            _box.BackColor = UseXPStyle ? SystemColors.Info : back;
+            _box.BackColor = back;
             _box.MaximumSize = new Size(Math.Max(100, _host.ClientSize.Width - 8), 0);
             _box.Text = text;
             Size client = _host.ClientSize;

@@ -34,45 +34,24 @@ namespace PlcBridge
         }
     }
 
-    /// <summary>Lists POU.name of the variables offered; the filter box narrows the list.</summary>
+    /// <summary>Lists POU.name of the variables offered.</summary>
     internal class VarInputHelpForm : Form
     {
-        readonly List<(string Name, string Type, string Comment)> _items;
-        readonly TextBox _filter = new TextBox { Name = "txtFilter" };
         readonly ListBox _list = new ListBox { Name = "lstVars", Height = 220 };
-        readonly Label _info = new Label { Name = "lblInfo", AutoSize = false, Height = 20 };
 
         public string Selected => _list.SelectedItem as string;
 
-        public VarInputHelpForm(List<(string Name, string Type, string Comment)> items, string current)
+        public VarInputHelpForm(List<string> items, string current)
         {
-            _items = items;
             Name = "VarInputHelpForm";
             Text = "Input Assistant";
-            ClientSize = new Size(420, 340);
+            ClientSize = new Size(420, 280);
             int y = 10;
-            DialogLayout.Row(this, "Filter", _filter, ref y);
             DialogLayout.Row(this, "Variables", _list, ref y);
-            y += _list.Height - 20;
-            DialogLayout.Row(this, string.Empty, _info, ref y);
-            DialogLayout.Buttons(this, y);
-            _filter.TextChanged += (s, e) => Fill();
-            _list.SelectedIndexChanged += (s, e) =>
-            {
-                var item = _items.FirstOrDefault(x => x.Name == Selected);
-                _info.Text = Selected == null ? string.Empty : item.Type + (item.Comment.Length > 0 ? "  // " + item.Comment : string.Empty);
-            };
+            DialogLayout.Buttons(this, y + _list.Height - 20);
             _list.DoubleClick += (s, e) => { if (Selected != null) DialogResult = DialogResult.OK; };
-            Fill();
-            _list.SelectedItem = _items.Select(x => x.Name).FirstOrDefault(x => Project.Eq(x, current));
-        }
-
-        void Fill()
-        {
-            string f = _filter.Text.Trim();
-            _list.Items.Clear();
-            foreach (var item in _items.Where(x => f.Length == 0 || x.Name.IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0))
-                _list.Items.Add(item.Name);
+            _list.Items.AddRange(items.ToArray());
+            _list.SelectedItem = items.FirstOrDefault(x => Project.Eq(x, current));
         }
     }
 
@@ -84,8 +63,6 @@ namespace PlcBridge
         readonly ComboBox _block = new ComboBox { Name = "cmbBlockType", DropDownStyle = ComboBoxStyle.DropDownList };
         readonly ComboBox _group = new ComboBox { Name = "cmbGroup", DropDownStyle = ComboBoxStyle.DropDownList };
         readonly ComboBox _type = new ComboBox { Name = "cmbDataType" };
-        readonly TextBox _init = new TextBox { Name = "txtInitValue" };
-        readonly TextBox _comment = new TextBox { Name = "txtComment" };
         readonly Label _error = new Label { Name = "lblError", ForeColor = Color.Red, AutoSize = false, Height = 20 };
         readonly string _preferredGroup;
 
@@ -122,14 +99,12 @@ namespace PlcBridge
             _preferredGroup = target?.Name;
             Name = "VarCreateForm";
             Text = "Auto Declare";
-            ClientSize = new Size(400, 270);
+            ClientSize = new Size(400, 210);
             int y = 10;
             DialogLayout.Row(this, "Name", new TextBox { Name = "txtName", Text = name, ReadOnly = true }, ref y);
             DialogLayout.Row(this, "Scope", _block, ref y);
             DialogLayout.Row(this, "Group (POU)", _group, ref y);
             DialogLayout.Row(this, "Data type", _type, ref y);
-            DialogLayout.Row(this, "Initial value", _init, ref y);
-            DialogLayout.Row(this, "Comment", _comment, ref y);
             DialogLayout.Row(this, string.Empty, _error, ref y);
             DialogLayout.Buttons(this, y);
             FormClosing += OnClosing;
@@ -193,7 +168,7 @@ namespace PlcBridge
         public void Commit()
         {
             lock (Project.Sync)
-                Project.Current.FindPou(Group)?.Vars.Add(new VarDecl { Name = _varName, Block = BlockType, Type = DataType, Init = _init.Text.Trim(), At = string.Empty, Comment = _comment.Text.Trim() });
+                Project.Current.FindPou(Group)?.Vars.Add(new VarDecl { Name = _varName, Block = BlockType, Type = DataType, Init = string.Empty, At = string.Empty, Comment = string.Empty });
         }
     }
 }

@@ -13,8 +13,6 @@ namespace PlcBridge
 {
     public static class ManageWrapper
     {
-        static readonly Dictionary<string, DateTime> _heartBeats = new Dictionary<string, DateTime>();
-
         // ---------------- variables ----------------
 
         /// <summary>
@@ -141,17 +139,16 @@ namespace PlcBridge
         /// <summary>Picker of the project's variables whose type (or array element type) is in types; name becomes the chosen POU.name.</summary>
         public static int showVarInputHelp(ref string name, List<string> types)
         {
-            List<(string Name, string Type, string Comment)> items;
+            var items = new List<string>();
             lock (Project.Sync)
             {
                 Project p = Project.Current;
-                items = new List<(string, string, string)>();
                 foreach (PouDef pou in p.Pous.Where(x => x.Kind == "GVL" || x.Kind == "PROGRAM"))
                     foreach (VarDecl v in pou.Vars)
                     {
                         string t = Project.ParseArray(v.Type, out _, out string elem) ? elem : v.Type;
                         if (types == null || types.Any(x => Project.Eq(x, t)))
-                            items.Add((pou.Name + "." + v.Name, v.Type, v.Comment));
+                            items.Add(pou.Name + "." + v.Name);
                     }
             }
             using (var dlg = new VarInputHelpForm(items, name))
@@ -494,14 +491,10 @@ namespace PlcBridge
                 return Project.Current.Monitoring;
         }
 
-        /// <summary>Notes that the trace session of guid is alive.</summary>
+        /// <summary>Answers the heartbeat of the trace session of guid: 0, or -1 without a guid.</summary>
         public static int heartBeat(string guid)
         {
-            if (string.IsNullOrEmpty(guid))
-                return -1;
-            lock (_heartBeats)
-                _heartBeats[guid] = DateTime.Now;
-            return 0;
+            return string.IsNullOrEmpty(guid) ? -1 : 0;
         }
 
         /// <summary>

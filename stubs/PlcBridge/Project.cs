@@ -83,7 +83,6 @@ namespace PlcBridge
     /// <summary>Result of resolving a variable path such as GVL.Regs[3] or Main.pos.X.</summary>
     internal class Resolved
     {
-        public PouDef Owner;
         public VarDecl Leaf;
         public string Path, Type;
         public bool Indexed;
@@ -362,7 +361,7 @@ namespace PlcBridge
             }
             if (root == null)
                 return null;
-            var r = new Resolved { Owner = owner, Leaf = root, Path = owner.Name + "." + root.Name, Type = root.Type };
+            var r = new Resolved { Leaf = root, Path = owner.Name + "." + root.Name, Type = root.Type };
             for (; k < segs.Count; k++)
             {
                 string seg = segs[k];

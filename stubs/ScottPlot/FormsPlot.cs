@@ -1,5 +1,5 @@
 // Stand-in for ScottPlot 4's WinForms FormsPlot (a UserControl that owns and paints a Plot, with
-// left-drag pan, wheel zoom and a right-click menu) and its Control.Configuration.
+// left-drag pan and wheel zoom) and its Control.Configuration.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -31,24 +31,14 @@ namespace ScottPlot
             SetStyle(ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint
                 | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
             Plot.Resize(Width, Height);
-            RightClicked += DefaultRightClickEvent;
         }
 
         /// <summary>The plot coordinates under the mouse's last position over this control.</summary>
         public (double x, double y) GetMouseCoordinates() =>
             (Plot.GetCoordinateX(_mouse.X), Plot.GetCoordinateY(_mouse.Y));
 
-        /// <summary>The built-in right-click menu: save the picture as PNG.</summary>
-        public void DefaultRightClickEvent(object sender, EventArgs e)
-        {
-            var menu = new ContextMenuStrip();
-            menu.Items.Add("Save Image...", null, (s, a) =>
-            {
-                using (var dlg = new SaveFileDialog { Filter = "PNG|*.png", FileName = "plot.png" })
-                    if (dlg.ShowDialog(this) == DialogResult.OK) Plot.SaveFig(dlg.FileName);
-            });
-            menu.Show(this, _mouse);
-        }
+        /// <summary>The built-in right-click menu, which the view takes off.</summary>
+        public void DefaultRightClickEvent(object sender, EventArgs e) { }
 
         protected override void OnSizeChanged(EventArgs e)
         {
@@ -96,8 +86,6 @@ namespace ScottPlot
                 Refresh();
             }
             base.OnMouseUp(e);
-            if (e.Button == MouseButtons.Right && Math.Abs(e.X - _downAt.X) < 4 && Math.Abs(e.Y - _downAt.Y) < 4)
-                RightClicked?.Invoke(this, e);
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)

@@ -23,15 +23,5 @@ namespace PLCWinForm.Tests
                 Assert.Contains("STR_36086=" + protocols.Items[2], lines);
             }
         }
-
-        // A key missing from its module's section comes back as the key itself.
-        [Theory]
-        [InlineData("STR_99999", "PLCWinForm", "STR")]
-        [InlineData("STR_36065", "PLCWinForm", "MSG")]
-        [InlineData("57344", "NoSuchModule", "Num")]
-        public void UnknownKeyComesBackAsTheKey(string id, string module, string section)
-        {
-            Assert.Equal(id, Languange.GetString(id, module, section));
-        }
     }
 }

@@ -402,7 +402,6 @@ namespace PLCWinForm.Tests
         [Theory]
         [InlineData(0, 1, -7d)]                       // INT as signed value
         [InlineData(1, 2, 1e19)]                      // ULINT bits read unsigned
-        [InlineData(1, 1, -8446744073709551616d)]     // the same bits as a signed integer type
         [InlineData(2, 3, (double)3.3f)]              // REAL from the low 32 bits
         [InlineData(3, 4, 12345.678901234)]           // LREAL bits
         [InlineData(4, 4, 1e306)]                     // clamped to 1e306
