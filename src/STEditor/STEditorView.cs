@@ -95,9 +95,27 @@ namespace PLCWinForm.STEditor
             return AutoDeclare;
         }
 
-        public void UpdateDeclare()
+        /// <summary>Adds each new variable at the end of its block, or in a new block at the end.</summary>
+        public void UpdateDeclare(List<PlcBridge.ManagedVariableInfo> listDeclare)
         {
             _varTableModified = true;
+            StEditor declare = DeclarePage.CodePage;
+            foreach (var variable in listDeclare)
+            {
+                string[] lines = declare.Text.Split('\n');
+                int head = Array.FindIndex(lines, l => l.Trim() == variable.BlockType);
+                int end = head < 0 ? -1 : Array.FindIndex(lines, head, l => l.Trim() == "END_VAR");
+                string line = "\t" + variable.Name + " : " + variable.DataType + ";";
+                if (end < 0)
+                {
+                    declare.TextInsertInternal(lines.Length, lines[lines.Length - 1].Length + 1, "\r\n" + variable.BlockType + "\r\n" + line + "\r\nEND_VAR", true);
+                }
+                else
+                {
+                    declare.TextInsertInternal(end + 1, 1, line + "\r\n", true);
+                }
+            }
+
             DeclarePage.CodePage.UpdateHightLight();
             BodyPage.CodePage.UpdateHightLight();
         }

@@ -869,6 +869,7 @@ namespace PLCWinForm.STEditor
 
                 bool bModified = false;
                 var mapRename = new Dictionary<string, string>();
+                var listDeclare = new List<ManagedVariableInfo>();
                 foreach (var variable in listGooseDefineFactor)
                 {
                     // An empty block type is treated as a plain VAR.
@@ -933,6 +934,12 @@ namespace PLCWinForm.STEditor
                             mapRename.Add(strKey, strValue);
                         }
 
+                        // A variable of this POU goes to its declaration part; a global one stays in its GVL.
+                        if (strGroupDoName == _parentViewName)
+                        {
+                            listDeclare.Add(new ManagedVariableInfo { Name = variable.Name, BlockType = strSaveType, DataType = strDataType });
+                        }
+
                         bModified = true;
                     }
                 }
@@ -944,7 +951,7 @@ namespace PLCWinForm.STEditor
                     {
                         // Declarations are refreshed before references on the line are renamed, so
                         // the new names already exist when they are written in.
-                        pouView.UpdateDeclare();
+                        pouView.UpdateDeclare(listDeclare);
                         pouView.ReplaceGlobalVar(mapRename, e.StartLine, ref lineText);
                     }
                 }

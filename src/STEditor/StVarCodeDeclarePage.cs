@@ -545,7 +545,7 @@ namespace PLCWinForm.STEditor
                             throw new ArgumentOutOfRangeException();
                         }
                     }
-                    catch (ArgumentOutOfRangeException)
+                    catch (Exception e) when (e is ArgumentOutOfRangeException || e is OverflowException)
                     {
                         sErrorMsg = string.Format("请输入{0}~{1}之间的整数", nMin, nMax);
                         return -3;
@@ -609,7 +609,7 @@ namespace PLCWinForm.STEditor
                     throw new ArgumentOutOfRangeException();
                 }
             }
-            catch (ArgumentOutOfRangeException)
+            catch (Exception e) when (e is ArgumentOutOfRangeException || e is OverflowException)
             {
                 sErrorMsg = string.Format("请输入{0}~{1}之间的整数", nMin1, nMax1);
                 return -3;
@@ -660,8 +660,8 @@ namespace PLCWinForm.STEditor
                 {
                     if (sValue[0] == '-')
                     {
-                        sMinVal = "-1.797693134862315E+308";
-                        sMaxVal = "-2.225073858507202E-308";
+                        sMinVal = "1.797693134862315E+308";
+                        sMaxVal = "2.225073858507202E-308";
                     }
                     else
                     {
@@ -671,9 +671,11 @@ namespace PLCWinForm.STEditor
                     // The invariant culture is used so that "." is always the decimal separator,
                     // whatever the Windows regional settings are.
                     double dLRealVal = double.Parse(sValue, System.Globalization.CultureInfo.InvariantCulture);
+                    // The bounds are magnitudes, given in either order.
+                    double dMin = double.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture), dMax = double.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture);
                     if (double.IsInfinity(dLRealVal) || double.IsNaN(dLRealVal) ||
-                        (dLRealVal < double.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture) && dLRealVal != 0)
-                        || (dLRealVal > double.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture) && dLRealVal != 0))
+                        (Math.Abs(dLRealVal) < Math.Min(dMin, dMax) && dLRealVal != 0)
+                        || Math.Abs(dLRealVal) > Math.Max(dMin, dMax))
                     {
                         throw new ArgumentOutOfRangeException();
                     }
@@ -682,8 +684,8 @@ namespace PLCWinForm.STEditor
                 {
                     if (sValue[0] == '-')
                     {
-                        sMinVal = "-3.402823E+38";
-                        sMaxVal = "-1.175495E-38";
+                        sMinVal = "3.402823E+38";
+                        sMaxVal = "1.175495E-38";
                     }
                     else
                     {
@@ -691,9 +693,10 @@ namespace PLCWinForm.STEditor
                         sMaxVal = "3.402823E+38";
                     }
                     float fRealVal = float.Parse(sValue, System.Globalization.CultureInfo.InvariantCulture);
+                    float fMin = float.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture), fMax = float.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture);
                     if (float.IsInfinity(fRealVal) || float.IsNaN(fRealVal) ||
-                        (fRealVal < float.Parse(sMinVal, System.Globalization.CultureInfo.InvariantCulture) && fRealVal != 0)
-                        || (fRealVal > float.Parse(sMaxVal, System.Globalization.CultureInfo.InvariantCulture) && fRealVal != 0))
+                        (Math.Abs(fRealVal) < Math.Min(fMin, fMax) && fRealVal != 0)
+                        || Math.Abs(fRealVal) > Math.Max(fMin, fMax))
                     {
                         throw new ArgumentOutOfRangeException();
                     }
@@ -723,8 +726,8 @@ namespace PLCWinForm.STEditor
         };
         /// <summary>
         /// Checks a time or date literal and, on success, rewrites sValue into a canonical form,
-        /// e.g. "DATE#1970-1-1" becomes "DATE#1970-01-01"; it returns -3 for a type it does not
-        /// handle.
+        /// e.g. "DATE#1970-1-1" becomes "DATE#1970-01-01"; it returns -3 for an LTIME out of range
+        /// or a type it does not handle.
         /// </summary>
         public static int IsValidTimeVal(ref string sDataType, ref string sValue, ref string sMsgError)
         {
@@ -884,9 +887,6 @@ namespace PLCWinForm.STEditor
                     // against the decimal text of ulong.MaxValue without converting it to a
                     // number.
                     string sMaxVal = string.Format("{0}", ulong.MaxValue);
-                    // ulong.Parse throws OverflowException for a value above ulong.MaxValue; the
-                    // catch below handles only FormatException.
-                    ulong nValue = ulong.Parse(sTimeVal);
                     try
                     {
                         if (sTimeVal.Length > sMaxVal.Length || (sTimeVal.Length == sMaxVal.Length && string.Compare(sTimeVal, sMaxVal) > 0))
@@ -894,11 +894,12 @@ namespace PLCWinForm.STEditor
                             throw new ArgumentOutOfRangeException();
                         }
                         
-                        sValue = string.Format("LTIME#{0}ns", nValue);
+                        sValue = string.Format("LTIME#{0}ns", ulong.Parse(sTimeVal));
                     }
                     catch (ArgumentOutOfRangeException)
                     {
                         sMsgError = string.Format("LTIME范围在0~{0}ns", ulong.MaxValue);                        
+                        return -3;
                     }                    
                 }
             }

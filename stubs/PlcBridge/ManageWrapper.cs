@@ -337,12 +337,12 @@ namespace PlcBridge
             }
         }
 
-        /// <summary>The built-in functions and blocks.</summary>
+        /// <summary>The built-in functions and blocks, and the project's functions.</summary>
         public static int getAutoInnerCompleteInfo(string pou, bool isDeclar, string nestedType, List<ManagedAutoCompeleteInfo> list)
         {
             lock (Project.Sync)
             {
-                list.AddRange(Project.Current.Builtins.Select(PouItem));
+                list.AddRange(Project.Current.Builtins.Concat(Project.Current.Pous.Where(x => x.Kind == "FUNCTION")).Select(PouItem));
                 return list.Count;
             }
         }

@@ -16,8 +16,8 @@ namespace PLCWinForm.Tests
 {
     /// <summary>
     /// ST editor jobs 20-28 through the POU view STEditor in a form, on a fresh copy of TestProject.xml
-    /// (PROGRAM Main, FUNCTION_BLOCK FB_Motor, GVL, a Modbus slave link). Keys reach the editor as the
-    /// control's own key handlers get them.
+    /// (PROGRAM Main, FUNCTION_BLOCK FB_Motor, FUNCTION FC_Scale, GVL, a Modbus slave link). Keys
+    /// reach the editor as the control's own key handlers get them.
     /// </summary>
     public class StEditorTests : IDisposable
     {
@@ -101,6 +101,7 @@ namespace PLCWinForm.Tests
             Assert.Null(decl.Language.FindConfig(8));         // VAR_GLOBAL
             List<string> body = Lexems(program.BodyPage.CodePage);
             Assert.Contains("TON", body);
+            Assert.Contains("FC_Scale", body);
             Assert.Contains("nCount", body);
             Assert.Contains("gbEmergency", body);
 
@@ -173,6 +174,7 @@ namespace PLCWinForm.Tests
             });
             Assert.Equal(new[] { "Auto Declare" }, seen);
             Assert.Equal("GVL.nNew := nCount + 1;", body.GetLineText(2));
+            Assert.Equal(MainDecl, view.DeclarePage.CodePage.Text);
             string name = "GVL.nNew";
             bool isVariable = false;
             var types = new List<string>();
@@ -182,6 +184,14 @@ namespace PLCWinForm.Tests
             Assert.True(view.IsVarTableModify());
             Pump(() => Lexems(body).Contains("nNew"));
             Assert.Contains("nNew", Lexems(body));
+        }
+
+        [Fact]
+        public void Job23_DeclaresANewLocalInTheDeclarationPart()
+        {
+            STEditor.STEditor view = View(body: string.Empty);
+            Modal.Run(() => Type(view.BodyPage.CodePage, "nNew := nCount + 1;"), Modal.Reply(DialogResult.OK));
+            Assert.Equal(MainDecl.Replace("END_VAR", "\tnNew : INT;\r\nEND_VAR"), view.DeclarePage.CodePage.Text);
         }
 
         [Fact]
@@ -266,9 +276,9 @@ namespace PLCWinForm.Tests
             Assert.True(MenuItem(view.DeclarePage.CodePage, "STR_36031").Enabled);
         }
 
-        static int Check(string type, string value)
+        static int Check(string type, string value, out string msg)
         {
-            string msg = string.Empty;
+            msg = string.Empty;
             switch (type)
             {
                 case "BOOL": return StCheck.IsValidBOOL(ref type, ref value, ref msg);
@@ -288,11 +298,13 @@ namespace PLCWinForm.Tests
         [InlineData("DWORD", "16#FFFFFFFF", 0)]
         [InlineData("DINT", "1.5", -2)]
         [InlineData("LINT", "-9223372036854775808", 0)]
+        [InlineData("INT", "99999999999999999999", -3)]
+        [InlineData("LWORD", "18446744073709551616", -3)]
         [InlineData("REAL", "-1.5", 0)]
         [InlineData("REAL", "-0", 0)]
         [InlineData("REAL", "3.4E+38", 0)]
         [InlineData("REAL", "1e39", -3)]
-        [InlineData("REAL", "-1e-39", -3)]
+        [InlineData("REAL", "-1e-39", -3, "请输入±3.402823E+38~±1.175495E-38之间的浮点数")]
         [InlineData("REAL", "1,5", -2)]
         [InlineData("LREAL", "-2.5e300", 0)]
         [InlineData("LREAL", "1e-310", -3)]
@@ -302,9 +314,11 @@ namespace PLCWinForm.Tests
         [InlineData("DATE", "DATE#2024-02-30", -2)]
         [InlineData("DATE_AND_TIME", "DT#2024-1-2-3:4:5", 0)]
         [InlineData("LTIME", "LTIME#5ns", 0)]
-        public void Job27_StCheckAcceptsAndRejectsInitialValues(string type, string value, int expected)
+        [InlineData("LTIME", "LTIME#18446744073709551616ns", -3)]
+        public void Job27_StCheckAcceptsAndRejectsInitialValues(string type, string value, int expected, string message = null)
         {
-            Assert.Equal(expected, Check(type, value));
+            Assert.Equal(expected, Check(type, value, out string msg));
+            Assert.Equal(message ?? msg, msg);
         }
 
         [Fact]
@@ -312,7 +326,7 @@ namespace PLCWinForm.Tests
         {
             foreach (string type in StCheck.ValidTypes.Where(t => t != "STRING"))
             {
-                Assert.True(Check(type, StCheck.GetDefaultReadlyVal(type)) == 0, type);
+                Assert.True(Check(type, StCheck.GetDefaultReadlyVal(type), out _) == 0, type);
             }
         }
 
