@@ -98,6 +98,7 @@ namespace PlcBridge
         public bool Monitoring;
         public int EditMode;
         public Dictionary<char, long> Memory = new Dictionary<char, long> { { 'I', 1024 }, { 'Q', 1024 }, { 'M', 65536 } };
+        public Dictionary<char, long> Devices = new Dictionary<char, long> { { 'D', 8000 }, { 'M', 8000 } };   // D registers, M relays
         public List<PouDef> Pous = new List<PouDef>();      // user POUs and structs (kind STRUCT)
         public List<PouDef> Builtins = new List<PouDef>();
         public List<LinkDef> Links = new List<LinkDef>();
@@ -406,13 +407,32 @@ namespace PlcBridge
         }
 
         static readonly Regex AddrRx = new Regex(@"^%([IQM])([XBWDL]?)(\d+)(?:\.(\d+))?$", RegexOptions.IgnoreCase);
+        static readonly Regex DeviceRx = new Regex(@"^([DM])(\d+)$", RegexOptions.IgnoreCase);
 
-        /// <summary>A direct address such as %IX0.1 or %MW10: its canonical form, IEC type, system type, own and remaining bits.</summary>
+        /// <summary>
+        /// A direct address such as %IX0.1 or %MW10, or a PLC device: D200 a 16-bit register (like
+        /// %MW), M0 a bit relay (like %MX). Gives its canonical form, IEC type, system type, own
+        /// and remaining bits (to the end of its area).
+        /// </summary>
         public bool ParseAddress(string text, out string canon, out string iecType, out string sysType, out int bits, out long remaining)
         {
             canon = iecType = sysType = null;
             bits = 0;
             remaining = 0;
+            Match d = DeviceRx.Match((text ?? string.Empty).Trim());
+            if (d.Success)
+            {
+                char device = char.ToUpperInvariant(d.Groups[1].Value[0]);
+                long i = long.Parse(d.Groups[2].Value);
+                bits = device == 'D' ? 16 : 1;
+                remaining = (Devices[device] - i) * bits;
+                if (remaining < bits)
+                    return false;
+                canon = device.ToString() + i;
+                iecType = device == 'D' ? "WORD" : "BOOL";
+                sysType = device == 'D' ? "WORD" : "BIT";
+                return true;
+            }
             Match m = AddrRx.Match((text ?? string.Empty).Trim());
             if (!m.Success)
                 return false;

@@ -242,6 +242,36 @@ namespace PLCWinForm.Tests
             Assert.True(Red(0, "operNumColumn"));
         }
 
+        // One click on a function cell opens it for editing with its value kept (Mono).
+        [Fact]
+        public void OneClickOpensTheFunctionCellWithItsValue()
+        {
+            Open();
+            Click("_btuNew");
+            Assert.Empty(Modal.Run(() => ClickCell(0, "funCodeColumn")));
+            Assert.Equal(Str("STR_36067"), Grid["funCodeColumn", 0].Value);
+        }
+
+        // The PLC's devices: a new row's D200 and an edge trigger's M0 pass OK; a count past the
+        // end of the D area turns red, and a map then picked clears it.
+        [Fact]
+        public void DefaultDevicesPassAndAPickedMapClearsARedCount()
+        {
+            Open();
+            Click("_btuNew");
+            Click("_btuNew");
+            Edit(1, "tiggerModeColumn", Str("STR_36062"));
+            Edit(1, "mapAddrColunm", "D7999");
+            Assert.Equal(new[] { Msg("MSG_36045") }, Edit(1, "operNumColumn", "8", Modal.Reply(DialogResult.OK)));
+            Assert.True(Red(1, "operNumColumn"));
+            PressButton(1, "mapAddrColunm", Pick("GVL.gaHolding"));
+            Assert.False(Red(1, "operNumColumn"));
+            List<Oper> table = null;
+            _form.FormClosed += (s, e) => table = Result();
+            Assert.Empty(Modal.Run(Modal.Find<Button>(_form, "_buttonOk").PerformClick));
+            Assert.Equal(new[] { "D200", "", "GVL.gaHolding", "M0", "8" }, new[] { table[0].Map, table[0].Trigger, table[1].Map, table[1].Trigger, table[1].Count });
+        }
+
         // Slave ID 0 is a broadcast: its row offers only the write functions until the ID changes.
         [Fact]
         public void SlaveIdZeroOffersOnlyWriteFunctions()

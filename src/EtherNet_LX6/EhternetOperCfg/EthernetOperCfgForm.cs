@@ -627,6 +627,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             {
                 DataGridViewComboBoxCell cellType = _dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex] as DataGridViewComboBoxCell;
                 // Combo cells enter edit on a single click.
+                // Mono makes the BindingContext on a combo's first edit and its rebind commits the cell empty; make it before.
+                _ = _dataGridView1.BindingContext;
                 if (!_dataGridView1.IsCurrentCellInEditMode)
                 {
                     _dataGridView1.BeginEdit(false);
@@ -731,6 +733,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                             }
                             selectedCell.Value = sVarName;
                             selectedCell.Style.ForeColor = Color.Black;
+                            _dataGridView1.Rows[selectedCell.RowIndex].Cells[selectedCell.ColumnIndex - 1].Style.ForeColor = Color.Black;
                             selectedCell.ReadOnly = false;
                             _dataChange = true;
                         }
