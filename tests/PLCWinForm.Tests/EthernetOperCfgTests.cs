@@ -233,12 +233,15 @@ namespace PLCWinForm.Tests
             Assert.True(Red(0, column));
         }
 
-        // A new function code re-checks the count against its limit.
+        // A new function code re-checks the count against its limit; a map picked afterwards
+        // leaves it red.
         [Fact]
         public void FunctionChangeRechecksTheCount()
         {
             Open("1");
             Assert.Equal(new[] { Msg("MSG_36042") }, Edit(0, "funCodeColumn", Str("STR_36070"), Modal.Reply(DialogResult.OK)));
+            Assert.True(Red(0, "operNumColumn"));
+            PressButton(0, "mapAddrColunm", Pick("GVL.gaHolding"));
             Assert.True(Red(0, "operNumColumn"));
         }
 

@@ -733,7 +733,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                             }
                             selectedCell.Value = sVarName;
                             selectedCell.Style.ForeColor = Color.Black;
-                            _dataGridView1.Rows[selectedCell.RowIndex].Cells[selectedCell.ColumnIndex - 1].Style.ForeColor = Color.Black;
+                            CheckMapOperNum(selectedCell);
                             selectedCell.ReadOnly = false;
                             _dataChange = true;
                         }
@@ -2451,59 +2451,68 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     return false;
                 }
                 _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Black;
-                int nNum = -1;
-                // The per-function count limits repeat those of CheckOperNum. A count out of range
-                // marks the count cell (8) red, not the map cell.
-                if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36065", "PLCWinForm", "STR")  //读线圈状态（0x01）
-                    || _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36066", "PLCWinForm", "STR"))//读离散量输入状态（0x02）
-                {
-                    if (!int.TryParse(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 2000 || nNum < 1)
-                    {
-                        _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Style.ForeColor = Color.Red;
-                        return false;
-                    }
-                }
-                else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36071", "PLCWinForm", "STR"))   //写多个线圈状态（0x0F）
-                {
-                    if (!int.TryParse(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 1968 || nNum < 1)
-                    {
-                        _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Style.ForeColor = Color.Red;
-                        return false;
-                    }
-                }
-                else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36067", "PLCWinForm", "STR")       //读保存寄存器（0x03）
-                    || _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36068", "PLCWinForm", "STR"))   //读输入寄存器（0x04）
-                {
-                    if (!int.TryParse(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 125 || nNum < 1)
-                    {
-                        _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Style.ForeColor = Color.Red;
-                        return false;
-                    }
-                }
-                else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36072", "PLCWinForm", "STR"))   //写多个保持寄存器（0x10）
-                {
-                    if (!int.TryParse(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 123 || nNum < 1)
-                    {
-                        _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Style.ForeColor = Color.Red;
-                        return false;
-                    }
-                }
-                else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36069", "PLCWinForm", "STR")   //写线圈状态（0x05）
-                    || _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36070", "PLCWinForm", "STR")) //写单个保存寄存器（0x06）
-                {
-                    if (!int.TryParse(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Value.ToString(), out nNum) || nNum != 1)
-                    {
-                        _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Style.ForeColor = Color.Red;
-                        return false;
-                    }
-                }
-                _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 1].Style.ForeColor = Color.Black;
-                return true;
+                return CheckMapOperNum(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex]);
             }
             MessageBox.Show(Languange.GetString("MSG_36010", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
             _dataGridView1.InvalidateCell(_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex]);
             return false;
+        }
+
+        /// <summary>
+        /// The per-function count limits of the count cell left of the map cell; an out-of-range
+        /// count is marked red, a good one black.
+        /// </summary>
+        private bool CheckMapOperNum(DataGridViewCell mapCell)
+        {
+            int nNum = -1;
+            // The per-function count limits repeat those of CheckOperNum. A count out of range
+            // marks the count cell (8) red, not the map cell.
+            if (_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36065", "PLCWinForm", "STR")  //读线圈状态（0x01）
+                || _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36066", "PLCWinForm", "STR"))//读离散量输入状态（0x02）
+            {
+                if (!int.TryParse(_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 2000 || nNum < 1)
+                {
+                    _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Style.ForeColor = Color.Red;
+                    return false;
+                }
+            }
+            else if (_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36071", "PLCWinForm", "STR"))   //写多个线圈状态（0x0F）
+            {
+                if (!int.TryParse(_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 1968 || nNum < 1)
+                {
+                    _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Style.ForeColor = Color.Red;
+                    return false;
+                }
+            }
+            else if (_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36067", "PLCWinForm", "STR")       //读保存寄存器（0x03）
+                || _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36068", "PLCWinForm", "STR"))   //读输入寄存器（0x04）
+            {
+                if (!int.TryParse(_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 125 || nNum < 1)
+                {
+                    _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Style.ForeColor = Color.Red;
+                    return false;
+                }
+            }
+            else if (_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36072", "PLCWinForm", "STR"))   //写多个保持寄存器（0x10）
+            {
+                if (!int.TryParse(_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Value.ToString(), out nNum) || nNum > 123 || nNum < 1)
+                {
+                    _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Style.ForeColor = Color.Red;
+                    return false;
+                }
+            }
+            else if (_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36069", "PLCWinForm", "STR")   //写线圈状态（0x05）
+                || _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 3].Value.ToString() == Languange.GetString("STR_36070", "PLCWinForm", "STR")) //写单个保存寄存器（0x06）
+            {
+                if (!int.TryParse(_dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Value.ToString(), out nNum) || nNum != 1)
+                {
+                    _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Style.ForeColor = Color.Red;
+                    return false;
+                }
+            }
+            _dataGridView1.Rows[mapCell.RowIndex].Cells[mapCell.ColumnIndex - 1].Style.ForeColor = Color.Black;
+            return true;
         }
 
         /// <summary>
