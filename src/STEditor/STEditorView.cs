@@ -70,8 +70,6 @@ namespace PLCWinForm.STEditor
         public StVarCodeDeclarePage BodyPage { get; }
         public string ParentViewName { get; }
         public IntPtr ParentViewPtr => Handle;
-        /// <summary>Whether an undeclared name typed in the body is offered for declaration.</summary>
-        public bool AutoDeclare { get; set; } = true;
 
         public bool NeedReFresh
         {
@@ -92,7 +90,7 @@ namespace PLCWinForm.STEditor
 
         public bool CanAutoDeclar()
         {
-            return AutoDeclare;
+            return true;
         }
 
         /// <summary>Adds each new variable at the end of its block, or in a new block at the end.</summary>

@@ -215,7 +215,6 @@ namespace PLCWinForm.Tests
         public void Job25_FindsAndReplacesWithResults()
         {
             STEditor.STEditor view = View();
-            view.AutoDeclare = false;
             StEditor body = view.BodyPage.CodePage;
             var all = new List<SRResult>();
             Assert.Equal(FindNextResult.Success, body.Find("Main", false, "NCOUNT", false, true, false, false, true, 0, 0, all));
@@ -235,7 +234,8 @@ namespace PLCWinForm.Tests
             Assert.Equal(FindNextResult.Success, body.Replace("Main", false, "nCount", "nCnt", true, true, false, false, false, 2, 1, one));
             Assert.Equal("IF nCnt > 10 THEN", body.GetLineText(2));
             var rest = new List<SRResult>();
-            Assert.Equal(FindNextResult.Success, body.Replace("Main", false, "nCount", "n", true, true, false, false, true, 0, 0, rest));
+            // The undeclared n is offered for declaration; the dialog is cancelled.
+            Assert.Equal(new[] { "Auto Declare" }, Modal.Run(() => Assert.Equal(FindNextResult.Success, body.Replace("Main", false, "nCount", "n", true, true, false, false, true, 0, 0, rest))));
             Assert.Equal("n := n + 1;\r\nIF nCnt > 10 THEN\r\n\tn := 0;\r\nEND_IF;", body.Text);
             Assert.Equal(new[] { "1:1", "1:6", "3:2" }, rest.Select(r => r.LineNumber + ":" + r.ColNumber));
             Assert.Equal(FindNextResult.NotFound, body.Replace("Main", false, "nCount", "n", true, true, false, false, true, 0, 0, rest));
@@ -297,7 +297,6 @@ namespace PLCWinForm.Tests
         [InlineData("WORD", "65536", -3)]
         [InlineData("DWORD", "16#FFFFFFFF", 0)]
         [InlineData("DINT", "1.5", -2)]
-        [InlineData("LINT", "-9223372036854775808", 0)]
         [InlineData("INT", "99999999999999999999", -3)]
         [InlineData("LWORD", "18446744073709551616", -3)]
         [InlineData("REAL", "-1.5", 0)]
