@@ -255,6 +255,23 @@ namespace PLCWinForm.Tests
             Assert.Equal(Str("STR_36067"), Grid["funCodeColumn", 0].Value);
         }
 
+        // A press on the "…" of the current map cell opens the picker (Mono's grid begins
+        // editing the current cell on the press, before the cell sees it).
+        [Fact]
+        public void PressOnTheCurrentCellsButtonOpensThePicker()
+        {
+            Open();
+            Click("_btuNew");
+            ClickCell(0, "mapAddrColunm");
+            Grid.Refresh();
+            Rectangle cell = Grid.GetCellDisplayRectangle(9, 0, false);
+            var press = new Point(cell.Right - cell.Width / 8, cell.Y + cell.Height / 2);
+            Cursor.Position = Grid.PointToScreen(press);
+            Assert.Equal(new[] { "Input Assistant" }, Modal.Run(() => typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, press.X, press.Y, 0) }), Pick("GVL.gaHolding")));
+            Assert.Equal("GVL.gaHolding", Grid["mapAddrColunm", 0].Value);
+        }
+
         // The PLC's devices: a new row's D200 and an edge trigger's M0 pass OK; a count past the
         // end of the D area turns red, and a map then picked clears it.
         [Fact]

@@ -95,14 +95,6 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             {
                 base.OnMouseDown(e);
 
-                // A press inside a cell that is already being edited belongs to its text box, so
-                // the picker is not opened.
-                if (this.DataGridView.CurrentCell == this
-                    && this.DataGridView.IsCurrentCellInEditMode)
-                {
-                    return;
-                }
-
                 Point pos = this.DataGridView.PointToClient(Cursor.Position);
                 // This uses the same split as Paint: the right quarter of the cached bounds, in
                 // grid client coordinates, which is what PointToClient returns. Example: a 130 px
@@ -111,6 +103,17 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                                                      _cellBounds.Y,
                                                      _cellBounds.Width / 4,
                                                      _cellBounds.Height);
+
+                // A press inside a cell that is already being edited belongs to its text box, so
+                // the picker is not opened. Mono's grid, though, begins editing the current cell
+                // on the press itself, before this runs: a press on the button ends that edit.
+                if (this.DataGridView.CurrentCell == this
+                    && this.DataGridView.IsCurrentCellInEditMode
+                    && !(buttonRect.Contains(pos) && this.DataGridView.EndEdit()))
+                {
+                    return;
+                }
+
                 if (buttonRect.Contains(pos))
                 {
                     // The event has no listener until DataGridView1Click has subscribed
