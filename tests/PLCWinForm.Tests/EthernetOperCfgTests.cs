@@ -267,8 +267,7 @@ namespace PLCWinForm.Tests
             Rectangle cell = Grid.GetCellDisplayRectangle(9, 0, false);
             var press = new Point(cell.Right - cell.Width / 8, cell.Y + cell.Height / 2);
             Cursor.Position = Grid.PointToScreen(press);
-            Assert.Equal(new[] { "Input Assistant" }, Modal.Run(() => typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(Grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, press.X, press.Y, 0) }), Pick("GVL.gaHolding")));
+            Assert.Equal(new[] { "Input Assistant" }, Modal.Run(() => Modal.Mouse(Grid, "OnMouseDown", MouseButtons.Left, press.X, press.Y), Pick("GVL.gaHolding")));
             Assert.Equal("GVL.gaHolding", Grid["mapAddrColunm", 0].Value);
         }
 

@@ -69,6 +69,10 @@ namespace PLCWinForm.Tests
         /// <summary>An answer that closes the dialog with the given result.</summary>
         public static Action<Form> Reply(DialogResult result) => form => form.DialogResult = result;
 
+        /// <summary>Raises a mouse event ("OnMouseDown", ...) on the control as its window would.</summary>
+        public static void Mouse(Control c, string what, MouseButtons b, int x, int y, int delta = 0) =>
+            typeof(Control).GetMethod(what, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new MouseEventArgs(b, 1, x, y, delta) });
+
         /// <summary>The first control of that name and type on the form.</summary>
         public static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
     }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -106,9 +105,6 @@ namespace PLCWinForm.Tests
 
         static FormsPlot Chart(XtraUserControl1 view) => Modal.Find<FormsPlot>(view, "formsPlot1");
 
-        static void Mouse(Control c, string what, MouseButtons b, int x, int y, int delta = 0) =>
-            typeof(Control).GetMethod(what, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new MouseEventArgs(b, 1, x, y, delta) });
-
         /// <summary>Pixel columns of a saved chart that hold the colour.</summary>
         static HashSet<int> Columns(string png, Color color)
         {
@@ -151,7 +147,7 @@ namespace PLCWinForm.Tests
         {
             var view = View();
             FormsPlot chart = Chart(view);
-            Mouse(chart, "OnMouseWheel", MouseButtons.None, (int)chart.Plot.GetPixelX(0), 300, 120 * 20);
+            Modal.Mouse(chart, "OnMouseWheel", MouseButtons.None, (int)chart.Plot.GetPixelX(0), 300, 120 * 20);
             double span = chart.Plot.GetAxisLimits().XMax - chart.Plot.GetAxisLimits().XMin;
             Assert.InRange(span, 25000, 2e7);
 
@@ -218,12 +214,12 @@ namespace PLCWinForm.Tests
             view.Start();
             Pump(() => Samples(view).t.Length >= 100);
 
-            Mouse(chart, "OnMouseDown", MouseButtons.Left, 500, 300);
-            Mouse(chart, "OnMouseMove", MouseButtons.Left, 550, 300);
-            Mouse(chart, "OnMouseUp", MouseButtons.Left, 550, 300);
+            Modal.Mouse(chart, "OnMouseDown", MouseButtons.Left, 500, 300);
+            Modal.Mouse(chart, "OnMouseMove", MouseButtons.Left, 550, 300);
+            Modal.Mouse(chart, "OnMouseUp", MouseButtons.Left, 550, 300);
             Assert.False(view.GetAutoScroll());
             int all = Samples(view).t.Length;
-            Mouse(chart, "OnMouseWheel", MouseButtons.None, (int)chart.Plot.GetPixelX(0), 300, 120 * 20);
+            Modal.Mouse(chart, "OnMouseWheel", MouseButtons.None, (int)chart.Plot.GetPixelX(0), 300, 120 * 20);
             var limits = chart.Plot.GetAxisLimits();
             var (t, _) = Samples(view);
             Assert.InRange(t.Length, 2, all - 20);
@@ -231,9 +227,9 @@ namespace PLCWinForm.Tests
             Pump(() => { Thread.Sleep(20); return true; });
             Assert.Equal(t, Samples(view).t);
 
-            Mouse(chart, "OnMouseDown", MouseButtons.Left, 500, 300);
-            Mouse(chart, "OnMouseMove", MouseButtons.Left, 200, 300);
-            Mouse(chart, "OnMouseUp", MouseButtons.Left, 200, 300);
+            Modal.Mouse(chart, "OnMouseDown", MouseButtons.Left, 500, 300);
+            Modal.Mouse(chart, "OnMouseMove", MouseButtons.Left, 200, 300);
+            Modal.Mouse(chart, "OnMouseUp", MouseButtons.Left, 200, 300);
             limits = chart.Plot.GetAxisLimits();
             var (t2, _) = Samples(view);
             Assert.True(t2.Last() > t.Last(), "later samples reloaded");
@@ -300,10 +296,10 @@ namespace PLCWinForm.Tests
             int x = (int)chart.Plot.GetPixelX(t[i]), y = (int)chart.Plot.GetPixelY(v[1][i]);
             Label label = Modal.Find<Label>(view, "label1");
 
-            Mouse(chart, "OnMouseMove", MouseButtons.None, x, y + 5);
+            Modal.Mouse(chart, "OnMouseMove", MouseButtons.None, x, y + 5);
             Assert.True(label.Visible);
             Assert.Equal("Main.nCount\nT:0s300.0ms,V:-1000", label.Text);
-            Mouse(chart, "OnMouseMove", MouseButtons.None, x, y + 40);
+            Modal.Mouse(chart, "OnMouseMove", MouseButtons.None, x, y + 40);
             Assert.False(label.Visible);
             Assert.Equal("1.234560e+005", view.GetTickFormatY(123456));
         }
