@@ -326,7 +326,7 @@ namespace PLCWinForm.STEditor
                 // Names with '$' are kept unchanged.
                 strLexem = RemoveOperators(item.Text);
                 //函数名
-                if (item.Type == ClassType.VAR_TYPE_FUNCTION)
+                if (item.Type == ClassType.VAR_TYPE_FUNCTION || item.Type == ClassType.VAR_TYPE_PRJ_FUNCTION)
                 {
                     cItem = new ConfigLexem(strLexem, string.Empty, FormatType.UserLexem1, false);
                 }
@@ -1015,9 +1015,10 @@ namespace PLCWinForm.STEditor
                 int index = -1;
                 for (int i = start.VirtualLine; i <= end.VirtualLine; i++)
                 {
-                    // Only the first "//" of each line is removed, wherever it is in that line.
+                    // Only a "//" that begins the line, after any indent, is removed; a comment
+                    // after code stays.
                     index = GetLineText(i).IndexOf("//");
-                    if (index != -1)
+                    if (index != -1 && GetLineText(i).TrimStart().StartsWith("//"))
                     {
 
                         //列号+1 为删除的起始位置，+3 为删除的结束位置
@@ -1031,7 +1032,7 @@ namespace PLCWinForm.STEditor
             {
                 int indexCurrent = -1;
                 indexCurrent = GetLineText(CurrentLine).IndexOf("//");
-                if (indexCurrent != -1)
+                if (indexCurrent != -1 && GetLineText(CurrentLine).TrimStart().StartsWith("//"))
                 {
 
                     //列号+1 为删除的起始位置，+3 为删除的结束位置
@@ -1343,8 +1344,9 @@ namespace PLCWinForm.STEditor
                         // When searching down, the line was cut at maxIndex, so the match index is
                         // shifted back by maxIndex. Example: preColNumber 5 gives maxIndex 4, and
                         // a match at index 2 of the cut string is column 2 + 1 + 4 = 7. When
-                        // searching up, the kept part starts at column 1, so no shift is needed.
-                        int nResultCol = !searchUp && maxIndex >= 0 ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
+                        // searching up, or when the line was searched whole, the kept part starts at
+                        // column 1, so no shift is needed.
+                        int nResultCol = !searchUp && maxIndex >= 0 && maxIndex <= items[syllableIndex].Length ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
                         results.Add(new SRResult(syllableIndex + 1, nResultCol, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
                             (int)STCommon.PouType.PT_BODY_SEARCH, text.Length, pouName, mc.Value, string.Empty));
 
@@ -1548,7 +1550,7 @@ namespace PLCWinForm.STEditor
                     Match mc = regex.Match(item);
                     if (mc.Success)
                     {
-                        int nResultCol = !searchUp && maxIndex >= 0 ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
+                        int nResultCol = !searchUp && maxIndex >= 0 && maxIndex <= items[syllableIndex].Length ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
                         results.Add(new SRResult(syllableIndex + 1, nResultCol, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
                             (int)STCommon.PouType.PT_BODY_SEARCH, replaceText.Length, pouName, mc.Value, replaceText));
 
@@ -2252,6 +2254,7 @@ namespace PLCWinForm.STEditor
                 return true;
             }
 
+            _bHasPoint = false;
             return false;
         }
 
@@ -2439,7 +2442,10 @@ namespace PLCWinForm.STEditor
                 strIndent = Regex.Replace(strIndent, "[^\t]", " ");
                 // The first template line is placed at the caret and takes no indent; all later
                 // lines get the indent.
-                str[str.Length - 1] = strIndent + str[str.Length - 1];
+                if (str.Length > 1)
+                {
+                    str[str.Length - 1] = strIndent + str[str.Length - 1];
+                }
                 for (int i = 1; i < str.Length - 1; i++)
                 {
                     str[i] = strIndent + str[i];

@@ -534,6 +534,7 @@ namespace PLCWinForm.STEditor
                 if ((sRealValue.Contains("-")))
                 {
                     sErrorMsg = string.Format("{0}:{1},{2}", "请输入符合格式的文本", nMin, nMax);
+                    return -2;
                 }
                 else 
                 {
@@ -903,7 +904,7 @@ namespace PLCWinForm.STEditor
                     }                    
                 }
             }
-            catch(FormatException)
+            catch(Exception e) when (e is FormatException || e is OverflowException)
             {
                 sMsgError = "该数据类型的值表达式格式不正确!";
                 return -2;
@@ -981,12 +982,11 @@ namespace PLCWinForm.STEditor
 
         /// <summary>
         /// Checks the day against the length of the month and accepts February 29 only in leap
-        /// years; a year of 0 or more passes, so the 1970 to 2106 range in the messages is not
-        /// enforced here.
+        /// years; dates before 1970-01-01 or after 2106-02-07, the range in the messages, fail.
         /// </summary>
         private static bool IsValidDate(int year, int month, int day)
         {
-            if (year < 0 || month < 1 || month > 12 || day < 1 || day > 31)
+            if (year < 1970 || year > 2106 || (year == 2106 && (month > 2 || (month == 2 && day > 7))) || month < 1 || month > 12 || day < 1 || day > 31)
             {
                 return false;
             }

@@ -137,7 +137,27 @@ namespace PLCWinForm.Tests
             Key(body, Keys.Enter);
             Assert.Equal("stTarget.Y", body.Text);
 
+            // A one-line snippet after indented text is put at the caret without the indent.
+            StLexer.DicDownAutoComplete.Add("EI", new FragmentInfo("END_IF", "EI", new List<string> { "END_IF;" }));
+            try
+            {
+                body.Text = "\tEI";
+                body.CurrentPosition = new Point(4, 1);
+                Key(body, Keys.Control | Keys.Space);
+                Key(body, Keys.Enter);
+                Assert.Equal("\tEND_IF;", body.Text);
+            }
+            finally
+            {
+                StLexer.DicDownAutoComplete.Remove("EI");
+            }
+
+            // The dot of an initial value opens no list; the next list on a line without one is whole.
             StEditor decl = view.DeclarePage.CodePage;
+            decl.Text = "PROGRAM Main\r\n";
+            decl.CurrentPosition = new Point(1, 2);
+            Type(decl, "x : REAL := 1.");
+            Assert.False(decl.ContextChoiceController.IsVisible);
             decl.Text = "PROGRAM Main\r\n";
             decl.CurrentPosition = new Point(1, 2);
             Type(decl, "VAR_O");
@@ -209,6 +229,15 @@ namespace PLCWinForm.Tests
             Assert.Equal("//END_IF;", body.GetLineText(4));
             MenuItem(body, "STR_36017").PerformClick();
             Assert.Equal(MainBody, body.Text);
+
+            // A comment after code stays when its line is uncommented, with or without a selection.
+            body.Text = "//nCount := 0;\r\nnCount := 1; // reset";
+            body.SelectAll();
+            Key(body, Keys.Control | Keys.U);
+            Assert.Equal("nCount := 0;\r\nnCount := 1; // reset", body.Text);
+            body.CurrentPosition = new Point(1, 2);
+            Key(body, Keys.Control | Keys.U);
+            Assert.Equal("nCount := 0;\r\nnCount := 1; // reset", body.Text);
         }
 
         [Fact]
@@ -242,6 +271,11 @@ namespace PLCWinForm.Tests
             body.Undo();
             Assert.Equal("IF nCnt > 10 THEN", body.GetLineText(2));
             Assert.Equal("nCount := nCount + 1;", body.GetLineText(1));
+            // A previous column past the line's end: the line is searched whole.
+            var past = new List<SRResult>();
+            Assert.Equal(FindNextResult.Success, body.Replace("Main", false, "nCnt", "nCount", true, true, false, false, false, 2, 30, past));
+            Assert.Equal("2:4", past.Select(r => r.LineNumber + ":" + r.ColNumber).Single());
+            Assert.Equal(MainBody, body.Text);
         }
 
         [Fact]
@@ -295,6 +329,7 @@ namespace PLCWinForm.Tests
         [InlineData("SINT", "128", -3)]
         [InlineData("USINT", "2#11111111", 0)]
         [InlineData("WORD", "65536", -3)]
+        [InlineData("BYTE", "-5", -2)]
         [InlineData("DWORD", "16#FFFFFFFF", 0)]
         [InlineData("DINT", "1.5", -2)]
         [InlineData("INT", "99999999999999999999", -3)]
@@ -309,6 +344,7 @@ namespace PLCWinForm.Tests
         [InlineData("LREAL", "1e-310", -3)]
         [InlineData("TIME", "TIME#1500ms", 0)]
         [InlineData("TIME", "TIME#4294967296ms", -2)]
+        [InlineData("TIME", "TIME#99999999999999999999ms", -2)]
         [InlineData("TIME_OF_DAY", "TOD#24:00:00.000", -2)]
         [InlineData("DATE", "DATE#2024-02-30", -2)]
         [InlineData("DATE_AND_TIME", "DT#2024-1-2-3:4:5", 0)]
