@@ -45,7 +45,7 @@ namespace PLCWinForm.TraceView
                 retStr += mm + "min";
             }
 
-            retStr += t.Seconds + "s" + ms + "." + (ll % 10000 / 10) + "ms";
+            retStr += t.Seconds + "s" + ms + "." + (ll % 10000 / 10).ToString("000") + "ms";
 
             return retStr;
         }
@@ -125,7 +125,7 @@ namespace PLCWinForm.TraceView
 
             if (isample < System.TimeSpan.FromSeconds(1).Ticks)
             {
-                retStr += ms + "." + (ll % 10000 / 10) + "ms";
+                retStr += ms + "." + (ll % 10000 / 10).ToString("000") + "ms";
             }
             else if (isample < System.TimeSpan.FromSeconds(15).Ticks)
             {

@@ -426,7 +426,7 @@ namespace PLCWinForm.TraceView
             }
             // Ticks % 10000 is the part below one millisecond; dividing by 10 turns it into
             // microseconds.
-            sTick_left += ts.Seconds.ToString() + "s" + dMilisecond.ToString() + "." + (dMicrosecond % 10000 / 10).ToString() + "ms";
+            sTick_left += ts.Seconds.ToString() + "s" + dMilisecond.ToString() + "." + (dMicrosecond % 10000 / 10).ToString("000") + "ms";
 
             return sTick_left;
         }
@@ -495,7 +495,7 @@ namespace PLCWinForm.TraceView
             }
             if (dLength < TimeSpan.FromSeconds(1).Ticks)
             {
-                trick = trick +  dMilisecond.ToString() + "." + (dMicrosecond % 10000 / 10).ToString() + "ms";
+                trick = trick +  dMilisecond.ToString() + "." + (dMicrosecond % 10000 / 10).ToString("000") + "ms";
             }
             else if (dLength < TimeSpan.FromSeconds(15).Ticks)
             {

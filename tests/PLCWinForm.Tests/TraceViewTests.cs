@@ -298,10 +298,12 @@ namespace PLCWinForm.Tests
 
             Modal.Mouse(chart, "OnMouseMove", MouseButtons.None, x, y + 5);
             Assert.True(label.Visible);
-            Assert.Equal("Main.nCount\nT:0s300.0ms,V:-1000", label.Text);
+            Assert.Equal("Main.nCount\nT:0s300.000ms,V:-1000", label.Text);
             Modal.Mouse(chart, "OnMouseMove", MouseButtons.None, x, y + 40);
             Assert.False(label.Visible);
             Assert.Equal("1.234560e+005", view.GetTickFormatY(123456));
+            Assert.Equal("0s5.007ms", view.GetTickFormat(50070));
+            Assert.Equal("0s5.007ms", new WCLPlot().GetTickFormat(50070));
         }
 
         // Job 18
@@ -417,7 +419,8 @@ namespace PLCWinForm.Tests
         // Axis labels: detail below the second depends on the visible span.
         [Theory]
         [InlineData(10, 15000000d, "1s500ms")]
-        [InlineData(0.5, 15000000d, "1s500.0ms")]
+        [InlineData(0.5, 15000000d, "1s500.000ms")]
+        [InlineData(0.5, 50070d, "5.007ms")]
         [InlineData(20, 15000000d, "1s")]
         [InlineData(10, -2500000d, "-250ms")]
         [InlineData(10, 0d, "0s")]
@@ -428,6 +431,7 @@ namespace PLCWinForm.Tests
             var view = View();
             Chart(view).Plot.SetAxisLimits(0, TimeSpan.FromSeconds(spanSeconds).Ticks);
             Assert.Equal(expected, view.GetTickFormatM(ticks));
+            Assert.Equal(expected, new WCLPlot { formsPlot1 = Chart(view) }.GetTickFormatM(ticks));
         }
 
         [Fact]
