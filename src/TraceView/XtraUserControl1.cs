@@ -707,7 +707,7 @@ namespace PLCWinForm.TraceView
                             for (int i = 0; i < tmpBufferData.Count; i++)
                             {
                                 // SQL插入语句
-                                string insertQuery = "INSERT INTO TestTable (Timestamp,"; 
+                                string insertQuery = "INSERT OR IGNORE INTO TestTable (Timestamp,"; 
                                 string sParaestParame = " VALUES(@timestamp,";
                                 for (int j = 0; j < nNumber; j++)
                                 {
@@ -1180,8 +1180,8 @@ namespace PLCWinForm.TraceView
         }
 
         /// <summary>
-        /// Copies the temp database to sFileName. Returns -1 only when the temp file is missing.
-        /// File.Copy does not overwrite, and errors from the copy still return 0.
+        /// Copies the temp database to sFileName, replacing a file of that name. Returns -1 when
+        /// the temp file is missing or the copy fails.
         /// </summary>
         public int SaveDataToDb(String sFileName)
         {
@@ -1191,7 +1191,7 @@ namespace PLCWinForm.TraceView
                 string filePath = System.IO.Path.GetTempPath() + "\\lanvariaTemp\\" + _sGuid + ".sqlite";
                 if (System.IO.File.Exists(filePath))
                 {
-                    System.IO.File.Copy(filePath, sFileName);
+                    lock (_syncDb) System.IO.File.Copy(filePath, sFileName, true);
                 }
                 else
                 {
@@ -1201,6 +1201,7 @@ namespace PLCWinForm.TraceView
             }
             catch
             {
+                return -1;
             }
             return 0;
         }
@@ -1259,8 +1260,9 @@ namespace PLCWinForm.TraceView
 
         /// <summary>
         /// Reads the trace settings and the series list from a saved database into info. Returns -1
-        /// when the file cannot be opened or no ConfigTable row with at least 11 columns is found.
-        /// Only the fields CreateDb stores come back; all other fields keep their current values.
+        /// when the file cannot be opened, no ConfigTable row with at least 11 columns is found or a
+        /// series row cannot be read. Only the fields CreateDb stores come back; all other fields
+        /// keep their current values.
         /// </summary>
         private int LoadInfoFromDb(String sFileName,ref TRACE_INFO_PLC info)
         {
@@ -1361,7 +1363,7 @@ namespace PLCWinForm.TraceView
                         }
                         catch (Exception ex)
                         {
-                            
+                            return -1;
                         }
 
                     }
@@ -1381,8 +1383,7 @@ namespace PLCWinForm.TraceView
 
         /// <summary>
         /// Replaces the temp database with sFileName and shows the data in the current view window.
-        /// Returns -1 only when sFileName is missing; a failed copy is logged and the reload still
-        /// runs.
+        /// Returns -1 when sFileName is missing or the copy fails; then nothing is reloaded.
         /// </summary>
         public int CopyDb(String sFileName)
         {
@@ -1409,6 +1410,7 @@ namespace PLCWinForm.TraceView
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine("errrrr:" + sFileName + "-" + System.IO.Path.GetTempPath() + "\\lanvariaTemp\\" + _sGuid + ".sqlite");
+                return -1;
             }
             // Auto-scroll is turned off first; otherwise LoadDataFromDb would return without
             // reading.
@@ -2042,7 +2044,7 @@ namespace PLCWinForm.TraceView
                                 for (int i = 0; i < tmpBufferData.Count; i++)
                                 {
                                     // SQL插入语句
-                                    string insertQuery = "INSERT INTO TestTable (Timestamp,";
+                                    string insertQuery = "INSERT OR IGNORE INTO TestTable (Timestamp,";
                                     string sParaestParame = " VALUES(@timestamp,";
                                     for (int j = 0; j < nNumber; j++)
                                     {
@@ -2064,8 +2066,8 @@ namespace PLCWinForm.TraceView
                                         cmd.Parameters.AddWithValue("@TestTable", i % 2);
                                         // The timestamp is stored ×10 like the plot arrays, so
                                         // database ranges and axis limits compare directly.
-                                        // Timestamp is the primary key, so a repeated time makes
-                                        // the insert throw and fails the whole batch.
+                                        // Timestamp is the primary key, so a sample with a
+                                        // repeated time is left out and the first one kept.
                                         cmd.Parameters.AddWithValue("@timestamp", tmpBufferData[i].Time * 10);
                                         for (int j = 0; j < nNumber; j++)
                                         {

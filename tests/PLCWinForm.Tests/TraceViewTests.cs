@@ -30,6 +30,12 @@ namespace PLCWinForm.Tests
         public TraceViewTests()
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            NewProject();
+        }
+
+        /// <summary>A fresh copy of the project, as after a restart of the PLC: every trace clock starts at 0 again.</summary>
+        void NewProject()
+        {
             string project = Temp(".xml");
             File.Copy(Path.Combine(Dir, "TestProject.xml"), project);
             Environment.SetEnvironmentVariable("PLCBRIDGE_PROJECT", project);
@@ -185,6 +191,7 @@ namespace PLCWinForm.Tests
             var view = Record(View(), 60);
             var (t, v) = Samples(view);
             string db = Temp(".sqlite");
+            File.WriteAllText(db, "");      // a name already taken: the save replaces that file
             Assert.Equal(0, view.SaveDataToDb(db));
 
             var fresh = new XtraUserControl1();
@@ -203,6 +210,16 @@ namespace PLCWinForm.Tests
             string data = null;
             fresh.SaveDataToData(ref data);
             Assert.Contains("<VariableName>Main.lrPosition</VariableName><VariableRealName>Main.lrPosition</VariableRealName><DataType>4</DataType>", data);
+
+            // Recording on after a PLC restart repeats the loaded times; the samples after them are still stored.
+            var s = new List<double>();
+            fresh.GetyStaticsInfo(ref s);
+            double loaded = s[7];
+            NewProject();
+            Record(fresh, t2.Length + 2 * t.Length);
+            s.Clear();
+            fresh.GetyStaticsInfo(ref s);
+            Assert.True(s[7] > loaded, "samples past the loaded ones are stored");
         }
 
         // Job 14
@@ -444,6 +461,7 @@ namespace PLCWinForm.Tests
             Assert.True(view.IsEmptyData());
             Assert.Equal(-1, view.LoadDataFromXml(Temp(".sqlite")));
             Assert.Equal(-1, view.CopyDb(Temp(".sqlite")));
+            Assert.Equal(-1, view.SaveDataToDb(Path.Combine(Temp(""), "trace.sqlite")));
         }
     }
 }
