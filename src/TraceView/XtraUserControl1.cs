@@ -2139,8 +2139,11 @@ namespace PLCWinForm.TraceView
                         if (i < this._listFormPlots.Count)
                         {
                             // One 5 px line per chart, kept in _listVlines so that ClearData can
-                            // remove it again.
-                            this._listVlines[i].Add(this._listFormPlots[i].Plot.AddVerticalLine(timeer * 10, System.Drawing.Color.DarkSeaGreen, 5, ScottPlot.LineStyle.Solid));
+                            // remove it again. The charts belong to the UI thread, so the buffer
+                            // thread hands the line over to it.
+                            int n = i;
+                            Action addLine = () => this._listVlines[n].Add(this._listFormPlots[n].Plot.AddVerticalLine(timeer * 10, System.Drawing.Color.DarkSeaGreen, 5, ScottPlot.LineStyle.Solid));
+                            if (this.InvokeRequired) this.BeginInvoke(addLine); else addLine();
 
                         }
                     }

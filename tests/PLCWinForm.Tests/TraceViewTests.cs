@@ -286,7 +286,13 @@ namespace PLCWinForm.Tests
         {
             var view = View();
             view.SwitchChannel(false);
-            Record(view, 50);
+            view.Start();
+            Thread.Sleep(400);              // the buffer thread sees the trigger at 200 ms; its lines wait for this thread
+            string early = Temp(".png");
+            Chart(view).Plot.SaveFig(early);
+            Assert.Empty(Columns(early, Color.DarkSeaGreen));
+            Pump(() => Samples(view).t.Length >= 50);
+            view.Stop();
             Assert.True(Samples(view).t.Last() >= 4000000);
             foreach (FormsPlot chart in view.Controls.OfType<FormsPlot>())
             {
