@@ -36,7 +36,7 @@ namespace PLCWinForm.TraceView
         /// </summary>
         public SERIRES_INFO_PLC(string name)
         {
-            Name = string.Empty;
+            Name = name;
             RealName = string.Empty;
             DataType = 0;
             DrawColor = 0;
