@@ -292,6 +292,7 @@ namespace PLCWinForm.Tests
         }
 
         // Slave ID 0 is a broadcast: its row offers only the write functions until the ID changes.
+        // A function chosen there keeps its kind: 0x0F writes coils, so a BOOL map passes.
         [Fact]
         public void SlaveIdZeroOffersOnlyWriteFunctions()
         {
@@ -301,9 +302,12 @@ namespace PLCWinForm.Tests
             Edit(0, "slaveIDColumn", "0");
             Assert.Equal(4, ((DataGridViewComboBoxCell)Grid["funCodeColumn", 0]).Items.Count);
             Assert.Equal(12, Grid.Rows[0].Cells.Count);
+            Grid["mapAddrColunm", 0].Value = "GVL.gaCoils";
+            Assert.Empty(Edit(0, "funCodeColumn", Str("STR_36071")));
+            Assert.False(Red(0, "mapAddrColunm"));
             Edit(0, "slaveIDColumn", "7");
             Assert.Equal(8, ((DataGridViewComboBoxCell)Grid["funCodeColumn", 0]).Items.Count);
-            Assert.Equal(Str("STR_36072"), Grid["funCodeColumn", 0].Value);
+            Assert.Equal(Str("STR_36071"), Grid["funCodeColumn", 0].Value);
         }
 
         // Key filters of the cell editors; the register column follows Hex or Dec.
