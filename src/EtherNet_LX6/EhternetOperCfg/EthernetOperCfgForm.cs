@@ -19,6 +19,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
 
         private ToolTip _toolTip = new ToolTip();
         private Timer _tooltipTimer = new Timer();
+        private EventHandler _tooltipTick;      // the timer's one Tick handler, for the cell last entered
 
         /// <summary>
         /// This is set just before a button closes the form, so FormClosing skips its own discard
@@ -1003,8 +1004,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     textBox.KeyPress += TxtKeyPress;
                     textBox.TextChanged -= TxtTextChanged;
                     textBox.TextChanged += TxtTextChanged;
-                    textBox.PreviewKeyDown -= TextBox_PreviewKeyDown;
-                    textBox.PreviewKeyDown += TextBox_PreviewKeyDown;
+                    textBox.KeyDown -= TextBox_KeyDown;
+                    textBox.KeyDown += TextBox_KeyDown;
                 }
             }
             else
@@ -1016,14 +1017,14 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     textBox.KeyPress += ElseTxtKeyPress;
                     textBox.TextChanged -= TxtTextChanged;
                     textBox.TextChanged += TxtTextChanged;
-                    textBox.PreviewKeyDown -= TextBox_PreviewKeyDown;
-                    textBox.PreviewKeyDown += TextBox_PreviewKeyDown;
+                    textBox.KeyDown -= TextBox_KeyDown;
+                    textBox.KeyDown += TextBox_KeyDown;
                 }
             }
 
         }
 
-        private void TextBox_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (sender is TextBox textBox)
             {
@@ -1040,7 +1041,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     newText = newText.Insert(selectionStart, clipboardText);
                     if (!IsValidText(textBox, newText))
                     {
-                        e.IsInputKey = false;
+                        e.SuppressKeyPress = true;
                         MessageBox.Show(Languange.GetString("MSG_36000", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
@@ -1692,11 +1693,13 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                                 _dataGridView1.ShowCellToolTips = false;
 
                                 // 设置ToolTip的显示时间、默认延迟和自动消失时间
-                                _tooltipTimer.Tick += (s, args) =>
+                                _tooltipTimer.Tick -= _tooltipTick;
+                                _tooltipTick = (s, args) =>
                                 {
                                     _toolTip.Show(cellText, _dataGridView1, cellDisplayRect.X + 6, cellDisplayRect.Y + 13, 10000);// 10秒后自动关闭Tooltip
                                     _tooltipTimer.Stop();
                                 };
+                                _tooltipTimer.Tick += _tooltipTick;
                                 // The tooltip appears about one second after the pointer enters
                                 // and stays for ten seconds.
                                 _tooltipTimer.Start();
@@ -2392,12 +2395,13 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Value = newVarName;
                     }));
                     // The new variable is looked up again to get its types and nAddress for the
-                    // checks that follow.
+                    // checks that follow; its full name is the one a later write puts in the cell.
                     if (PlcBridge.ManageWrapper.getVarInfoByName(ref newVarName, ref bInput, ref vType, ref nAddress, 1) < 0)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         return false;
                     }
+                    sVarName = newVarName;
                 }
                 bool result1 = false;
                 foreach (string item in vartypes)
