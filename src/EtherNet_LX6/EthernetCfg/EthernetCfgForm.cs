@@ -328,9 +328,9 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 			// protocol: 65535 for master, 11000 for slaves.
 			if (sender is TextBox textBox && e.Control && e.KeyCode == Keys.V)
 			{
-				string text = Clipboard.GetText();
-				string text2 = textBox.Text.Insert(textBox.SelectionStart, text);
-				if (!int.TryParse(text2, out var result) || result < 0 || (((_cmbProtocolType.SelectedIndex == 1 || _cmbProtocolType.SelectedIndex == 2) && result > 11000) || (_cmbProtocolType.SelectedIndex == 0 && result > 65535)))
+				string clipboardText = Clipboard.GetText();
+				string pastedText = textBox.Text.Insert(textBox.SelectionStart, clipboardText);
+				if (!int.TryParse(pastedText, out var result) || result < 0 || (((_cmbProtocolType.SelectedIndex == 1 || _cmbProtocolType.SelectedIndex == 2) && result > 11000) || (_cmbProtocolType.SelectedIndex == 0 && result > 65535)))
 				{
 					e.IsInputKey = false;
 					MessageBox.Show(Languange.GetString("MSG_36000", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -358,16 +358,16 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 		/// </summary>
 		private void Button2Click(object sender, EventArgs e)
 		{
-			int.TryParse(_edtMaxNet.Text, out var result);
+			int.TryParse(_edtMaxNet.Text, out var connNum);
 			int valSrv = 0;
-			int num = 0;
+			int maxLinks = 0;
 			if (_cmbProtocolType.SelectedIndex == 0)
 			{
-				num = 32;
+				maxLinks = 32;
 			}
 			else if (_cmbProtocolType.SelectedIndex == 1 || _cmbProtocolType.SelectedIndex == 2)
 			{
-				num = 64;
+				maxLinks = 64;
 			}
 			// A link that was never loaded has no id, so -1 is passed in its place.
 			if (_bIsLoad)
@@ -378,7 +378,7 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 			{
 				PlcBridge.ManageWrapper.CEther_getSlaveConnNumCount(-1, ref valSrv);
 			}
-			if (string.IsNullOrEmpty(_edtPort.Text) || !uint.TryParse(_edtPort.Text, out var result2))
+			if (string.IsNullOrEmpty(_edtPort.Text) || !uint.TryParse(_edtPort.Text, out var port))
 			{
 				MessageBox.Show(Languange.GetString("MSG_36002", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				_edtPort.Focus();
@@ -387,26 +387,26 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 			else
 			{
 				GetProtocolEnumByComboxIndex(_cmbProtocolType.SelectedIndex, out var enType);
-				if (PlcBridge.ManageWrapper.CEthernet_IPAndPortRepetition(_edtIp.Text, result2, (uint)_linkId, _bIsLoad) < 0)
+				if (PlcBridge.ManageWrapper.CEthernet_IPAndPortRepetition(_edtIp.Text, port, (uint)_linkId, _bIsLoad) < 0)
 				{
 					MessageBox.Show(Languange.GetString("MSG_36003", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					_edtPort.Focus();
 					_edtPort.Select();
 				}
-				else if (PlcBridge.ManageWrapper.CEther_linkCountIfOverflowByProtocol((int)enType, ref num, _linkId) < 0)
+				else if (PlcBridge.ManageWrapper.CEther_linkCountIfOverflowByProtocol((int)enType, ref maxLinks, _linkId) < 0)
 				{
 					if (_cmbProtocolType.SelectedIndex == 0)
 					{
-						MessageBox.Show(string.Format(Languange.GetString("MSG_36004", "PLCWinForm", "MSG"), num), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(string.Format(Languange.GetString("MSG_36004", "PLCWinForm", "MSG"), maxLinks), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 					if (_cmbProtocolType.SelectedIndex == 1 || _cmbProtocolType.SelectedIndex == 2)
 					{
-						MessageBox.Show(string.Format(Languange.GetString("MSG_36005", "PLCWinForm", "MSG"), num), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(string.Format(Languange.GetString("MSG_36005", "PLCWinForm", "MSG"), maxLinks), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 					_butCancel.Focus();
 					_butCancel.Select();
 				}
-				else if (result + valSrv > 32)
+				else if (connNum + valSrv > 32)
 				{
 					MessageBox.Show(string.Format(Languange.GetString("MSG_36016", "PLCWinForm", "MSG"), valSrv), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					_edtMaxNet.Focus();
@@ -552,23 +552,23 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				textBox.SelectionStart = textBox.Text.Length;
 				MessageBox.Show(Languange.GetString("MSG_36008", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
-			string text2 = textBox.Text;
-			string text3 = string.Empty;
-			foreach (char c in text2)
+			string currentText = textBox.Text;
+			string filteredText = string.Empty;
+			foreach (char c in currentText)
 			{
-				bool flag = char.IsControl(c) || char.IsDigit(c) || char.IsLetter(c) || c == '_' || c == '.' || c == '[' || c == ']';
-				bool flag2 = char.GetUnicodeCategory(c) == UnicodeCategory.OtherLetter;
-				if (flag || flag2)
+				bool isNameChar = char.IsControl(c) || char.IsDigit(c) || char.IsLetter(c) || c == '_' || c == '.' || c == '[' || c == ']';
+				bool isOtherLetter = char.GetUnicodeCategory(c) == UnicodeCategory.OtherLetter;
+				if (isNameChar || isOtherLetter)
 				{
-					text3 += c;
+					filteredText += c;
 				}
 			}
-			if (text3 != text2)
+			if (filteredText != currentText)
 			{
 				int selectionStart = textBox.SelectionStart;
-				textBox.Text = text3;
+				textBox.Text = filteredText;
 				// The caret stays where it was, clamped to the shorter text.
-				textBox.SelectionStart = Math.Min(selectionStart, text3.Length);
+				textBox.SelectionStart = Math.Min(selectionStart, filteredText.Length);
 			}
 		}
 
@@ -597,11 +597,11 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 
 		private int FindLastDigitIndex(string text)
 		{
-			for (int num = text.Length - 1; num >= 0; num--)
+			for (int i = text.Length - 1; i >= 0; i--)
 			{
-				if (char.IsDigit(text[num]))
+				if (char.IsDigit(text[i]))
 				{
-					return num;
+					return i;
 				}
 			}
 			return -1;
@@ -629,27 +629,27 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				{
 					_edtPort.Text = string.Empty;
 				}
-				string text = _edtElement.Text;
-				List<string> list = new List<string>();
+				string varName = _edtElement.Text;
+				List<string> types = new List<string>();
 				bool isLoadNameSpace = true;
 				int startLoc = 0;
-				int returnVal = PlcBridge.ManageWrapper.getVarInfoByName(ref text, ref isLoadNameSpace, ref list, ref startLoc, 0);
+				int returnVal = PlcBridge.ManageWrapper.getVarInfoByName(ref varName, ref isLoadNameSpace, ref types, ref startLoc, 0);
 				string m_serror = string.Empty;
 				if (_chkElement.Checked && _edtElement.Text.Length != 0 && returnVal < 0)
 				{
-					string text2 = string.Empty;
-					string text3 = text;
-					string text4 = string.Empty;
+					string qualifiedName = string.Empty;
+					string shortName = varName;
+					string pouName = string.Empty;
 					// A dot after position 0 splits the text as "POU.name", and the prefix must be
 					// a global POU. With no dot, the default global POU becomes the prefix. A
 					// leading dot is rejected below.
-					if (text.IndexOf('.') > 0)
+					if (varName.IndexOf('.') > 0)
 					{
-						string text5 = text.Substring(0, text.IndexOf('.'));
-						if (PlcBridge.ManageWrapper.CVarDataMgr_isGlobalPou(text5) >= 0)
+						string prefix = varName.Substring(0, varName.IndexOf('.'));
+						if (PlcBridge.ManageWrapper.CVarDataMgr_isGlobalPou(prefix) >= 0)
 						{
-							text3 = text.Substring(text.IndexOf('.') + 1);
-							text4 = text5;
+							shortName = varName.Substring(varName.IndexOf('.') + 1);
+							pouName = prefix;
 						}
 						else
 						{
@@ -661,25 +661,25 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 					}
 					else
 					{
-						PlcBridge.ManageWrapper.CVarDataMgr_getDefGlobalPou(ref text4);
+						PlcBridge.ManageWrapper.CVarDataMgr_getDefGlobalPou(ref pouName);
 					}
-					if (text.IndexOf('.') == 0 || PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(text3, ref m_serror) < 0)
+					if (varName.IndexOf('.') == 0 || PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(shortName, ref m_serror) < 0)
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					list.Add(string.Empty);
-					string text6 = string.Empty;
-					string text7 = "BOOL";
-					text2 = text4 + "." + text3;
-					if (PlcBridge.ManageWrapper.showCVarAutoCreateDlg(IntPtr.Zero, text2, ref text6, ref text4, ref text7, false, false) >= 0)
+					types.Add(string.Empty);
+					string blockType = string.Empty;
+					string dataType = "BOOL";
+					qualifiedName = pouName + "." + shortName;
+					if (PlcBridge.ManageWrapper.showCVarAutoCreateDlg(IntPtr.Zero, qualifiedName, ref blockType, ref pouName, ref dataType, false, false) >= 0)
 					{
-						text2 = text4 + "." + text3;
-						_edtElement.Text = text2;
-						text = text2;
-						list[0] = "BOOL";
+						qualifiedName = pouName + "." + shortName;
+						_edtElement.Text = qualifiedName;
+						varName = qualifiedName;
+						types[0] = "BOOL";
 						// This returns -1 even after the variable is created. The dialog stays
 						// open showing the qualified POU.name, and the next OK checks it as an
 						// existing variable.
@@ -692,24 +692,24 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				// These type checks run only when isValidVarName rejects the text. With a
 				// namespace, the first type entry must be BOOL. Without one, the second entry must
 				// be BIT.
-				if (_chkElement.Checked && _edtElement.Text.Length != 0 && PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(text, ref m_serror) < 0)
+				if (_chkElement.Checked && _edtElement.Text.Length != 0 && PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(varName, ref m_serror) < 0)
 				{
-					_edtElement.Text = text;
-					if (isLoadNameSpace && list.Count() > 0 && list[0] != "BOOL")
+					_edtElement.Text = varName;
+					if (isLoadNameSpace && types.Count() > 0 && types[0] != "BOOL")
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					if (!isLoadNameSpace && list.Count() > 1 && list[1] != "BIT")
+					if (!isLoadNameSpace && types.Count() > 1 && types[1] != "BIT")
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					if (!isLoadNameSpace && list.Count() <= 1)
+					if (!isLoadNameSpace && types.Count() <= 1)
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
@@ -726,7 +726,7 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				}
 				// The master port must be 1..65535. A 0 is caught here, since the typing filter
 				// lets it through.
-				if (_edtPort.Text.Length == 0 || !int.TryParse(_edtPort.Text, out var result) || result > 65535 || result < 1)
+				if (_edtPort.Text.Length == 0 || !int.TryParse(_edtPort.Text, out var port) || port > 65535 || port < 1)
 				{
 					if (_edtPort.Text.Length == 0)
 					{
@@ -748,7 +748,7 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 					return -1;
 				}
 				// The timeout must be 100..10000, so 50 or 10001 fails.
-				if (!int.TryParse(_edtTimeOut.Text, out var result2) || _edtTimeOut.Text.Length == 0 || result2 > 10000 || result2 < 100 || (_cmbProtocolType.SelectedIndex == 0 && _edtTimeOut.Text.Length == 0))
+				if (!int.TryParse(_edtTimeOut.Text, out var timeout) || _edtTimeOut.Text.Length == 0 || timeout > 10000 || timeout < 100 || (_cmbProtocolType.SelectedIndex == 0 && _edtTimeOut.Text.Length == 0))
 				{
 					MessageBox.Show(string.Format(Languange.GetString("MSG_36012", "PLCWinForm", "MSG"), 100, 10000), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					_edtTimeOut.Focus();
@@ -774,48 +774,48 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				{
 					_edtElement.Text = string.Empty;
 				}
-				string text6 = _edtElement.Text;
-				List<string> list2 = new List<string>();
-				bool isLoadNameSpace2 = true;
-				int startLoc2 = 0;
-				int num = PlcBridge.ManageWrapper.getVarInfoByName(ref text6, ref isLoadNameSpace2, ref list2, ref startLoc2, 0);
-				if (_chkElement.Checked && _edtElement.Text.Length != 0 && num < 0)
+				string varName = _edtElement.Text;
+				List<string> types = new List<string>();
+				bool isLoadNameSpace = true;
+				int startLoc = 0;
+				int returnVal = PlcBridge.ManageWrapper.getVarInfoByName(ref varName, ref isLoadNameSpace, ref types, ref startLoc, 0);
+				if (_chkElement.Checked && _edtElement.Text.Length != 0 && returnVal < 0)
 				{
-					string m_serror2 = string.Empty;
-					if (num < 0 && PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(text6, ref m_serror2) < 0)
+					string m_serror = string.Empty;
+					if (returnVal < 0 && PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(varName, ref m_serror) < 0)
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					list2.Add(string.Empty);
-					string text7 = "BOOL";
-					string text8;
+					types.Add(string.Empty);
+					string dataType = "BOOL";
+					string qualifiedName;
 					// Slave links qualify unknown names with "GVL." unless it is already there, so
 					// "Run" becomes "GVL.Run".
-					if (text6.StartsWith("GVL."))
+					if (varName.StartsWith("GVL."))
 					{
-						text8 = text6;
+						qualifiedName = varName;
 					}
 					else
 					{
-						text8 = "GVL." + text6;
+						qualifiedName = "GVL." + varName;
 					}
 					string m_sProject = string.Empty;
-					string text9 = string.Empty;
-					if (PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(text6, ref m_serror2) < 0)
+					string blockType = string.Empty;
+					if (PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(varName, ref m_serror) < 0)
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					if (PlcBridge.ManageWrapper.showCVarAutoCreateDlg(IntPtr.Zero, text8, ref text9, ref m_sProject, ref text7, false, false) >= 0)
+					if (PlcBridge.ManageWrapper.showCVarAutoCreateDlg(IntPtr.Zero, qualifiedName, ref blockType, ref m_sProject, ref dataType, false, false) >= 0)
 					{
-						_edtElement.Text = text8;
-						text6 = text8;
-						list2[0] = "BOOL";
+						_edtElement.Text = qualifiedName;
+						varName = qualifiedName;
+						types[0] = "BOOL";
 						return -1;
 					}
 					_edtElement.Focus();
@@ -824,22 +824,22 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				}
 				if (_chkElement.Checked && _edtElement.Text.Length != 0)
 				{
-					_edtElement.Text = text6;
-					if (isLoadNameSpace2 && list2.Count() > 0 && list2[0] != "BOOL")
+					_edtElement.Text = varName;
+					if (isLoadNameSpace && types.Count() > 0 && types[0] != "BOOL")
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					if (!isLoadNameSpace2 && list2.Count() > 1 && list2[1] != "BIT")
+					if (!isLoadNameSpace && types.Count() > 1 && types[1] != "BIT")
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
 						_edtElement.Select();
 						return -1;
 					}
-					if (!isLoadNameSpace2 && list2.Count() <= 1)
+					if (!isLoadNameSpace && types.Count() <= 1)
 					{
 						MessageBox.Show(Languange.GetString("MSG_36009", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtElement.Focus();
@@ -858,7 +858,7 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 				{
 					// A slave port must be 502 or within 10000..11000. For example, 502 and 10500
 					// pass, while 9999 and 11001 fail.
-					if (_edtPort.Text.Length == 0 || !int.TryParse(_edtPort.Text, out var result3) || ((result3 > 11000 || result3 < 10000) && result3 != 502))
+					if (_edtPort.Text.Length == 0 || !int.TryParse(_edtPort.Text, out var port) || ((port > 11000 || port < 10000) && port != 502))
 					{
 						if (_edtPort.Text.Length == 0)
 						{
@@ -874,7 +874,7 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 					}
 					// The connection count must be 0..32, the same ceiling the typing filter
 					// keeps.
-					if (_edtMaxNet.Text.Length == 0 || !int.TryParse(_edtMaxNet.Text, out var result4) || result4 > 32 || result4 < 0)
+					if (_edtMaxNet.Text.Length == 0 || !int.TryParse(_edtMaxNet.Text, out var connNum) || connNum > 32 || connNum < 0)
 					{
 						MessageBox.Show(Languange.GetString("MSG_36016", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						_edtMaxNet.Focus();
@@ -1006,9 +1006,9 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 		{
 			if (sender is TextBox textBox && e.Control && e.KeyCode == Keys.V)
 			{
-				string text = Clipboard.GetText();
-				string text2 = textBox.Text.Insert(textBox.SelectionStart, text);
-				if (!int.TryParse(text2, out var result) || result < 0 || result > 32)
+				string clipboardText = Clipboard.GetText();
+				string pastedText = textBox.Text.Insert(textBox.SelectionStart, clipboardText);
+				if (!int.TryParse(pastedText, out var result) || result < 0 || result > 32)
 				{
 					e.IsInputKey = false;
 					MessageBox.Show(Languange.GetString("MSG_36000", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -1065,33 +1065,33 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 			{
 				_linkVarName = "MB_TCP_MST_0";
 				string m_sError = string.Empty;
-				int num = 0;
+				int suffix = 0;
 				while (PlcBridge.ManageWrapper.CVarDataMgr_isValidPOUName(_linkVarName, ref m_sError) < 0)
 				{
-					_linkVarName = "MB_TCP_MST_" + num;
-					num++;
+					_linkVarName = "MB_TCP_MST_" + suffix;
+					suffix++;
 				}
 			}
 			else if (_protocolType == 1)
 			{
 				_linkVarName = "MB_TCP_SLV_0";
-				string m_sError2 = string.Empty;
-				int num2 = 0;
-				while (PlcBridge.ManageWrapper.CVarDataMgr_isValidPOUName(_linkVarName, ref m_sError2) < 0)
+				string m_sError = string.Empty;
+				int suffix = 0;
+				while (PlcBridge.ManageWrapper.CVarDataMgr_isValidPOUName(_linkVarName, ref m_sError) < 0)
 				{
-					_linkVarName = "MB_TCP_SLV_" + num2;
-					num2++;
+					_linkVarName = "MB_TCP_SLV_" + suffix;
+					suffix++;
 				}
 			}
 			else if (_protocolType == 2)
 			{
 				_linkVarName = "MB_FREE_TCP_SLV_0";
-				string m_sError3 = string.Empty;
-				int num3 = 0;
-				while (PlcBridge.ManageWrapper.CVarDataMgr_isValidPOUName(_linkVarName, ref m_sError3) < 0)
+				string m_sError = string.Empty;
+				int suffix = 0;
+				while (PlcBridge.ManageWrapper.CVarDataMgr_isValidPOUName(_linkVarName, ref m_sError) < 0)
 				{
-					_linkVarName = "MB_FREE_TCP_SLV_" + num3;
-					num3++;
+					_linkVarName = "MB_FREE_TCP_SLV_" + suffix;
+					suffix++;
 				}
 			}
 		}
