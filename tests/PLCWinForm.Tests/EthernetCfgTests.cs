@@ -89,7 +89,7 @@ namespace PLCWinForm.Tests
 
         private System.Collections.Generic.List<string> ClickOk(params Action<Form>[] answers) => Modal.Run(Get<Button>("_butOK").PerformClick, answers);
 
-        // Job 1: a new link of each protocol with its defaults; OK gives its XML.
+        // A new link of each protocol with its defaults; OK gives its XML.
         [Theory]
         [InlineData(0, "0", "192.168.1.2", "502", "500", "0", "MB_TCP_MST_1")]
         [InlineData(1, "1", "", "10500", "0", "1", "MB_TCP_SLV_1")]
@@ -107,7 +107,7 @@ namespace PLCWinForm.Tests
             Assert.NotNull(link["OperCfg"]);
         }
 
-        // Job 2: a loaded link is shown, changed and given back as its link part.
+        // A loaded link is shown, changed and given back as its link part.
         [Fact]
         public void LoadedLinkIsShownEditedAndGivenBack()
         {
@@ -124,7 +124,7 @@ namespace PLCWinForm.Tests
             Assert.Null(link["OperCfg"]);
         }
 
-        // Job 3: each OK check refuses with its message and keeps the dialog open.
+        // Each OK check refuses with its message and keeps the dialog open.
         [Theory]
         [InlineData(0, "", "500", "192.168.1.2", "MSG_36002")]
         [InlineData(0, "0", "500", "192.168.1.2", "MSG_36011")]
@@ -148,7 +148,7 @@ namespace PLCWinForm.Tests
             Assert.True(_form.Visible);
         }
 
-        // Job 3: the link count per protocol and the slaves' shared connection budget.
+        // The link count per protocol and the slaves' shared connection budget.
         [Fact]
         public void LinkCountAndConnectionBudgetAreChecked()
         {
@@ -165,7 +165,7 @@ namespace PLCWinForm.Tests
             Assert.Equal(new[] { Msg("MSG_36004", 32) }, ClickOk());
         }
 
-        // Job 4: the "..." picker fills the enable variable; an unknown name is offered for
+        // The "..." picker fills the enable variable; an unknown name is offered for
         // creation, then accepted on the next OK.
         [Fact]
         public void EnableVariableFromPickerAndAutoCreate()
@@ -184,7 +184,7 @@ namespace PLCWinForm.Tests
             Assert.Equal("true", link.GetAttribute("EnCtrl"));
         }
 
-        // Job 5: Cancel and the title-bar close ask before discarding a change.
+        // Cancel and the title-bar close ask before discarding a change.
         [Fact]
         public void CancelAndCloseAskBeforeDiscarding()
         {
@@ -201,7 +201,7 @@ namespace PLCWinForm.Tests
             Assert.False(_form.Visible);
         }
 
-        // Job 5: read-only mode locks every field and OK.
+        // Read-only mode locks every field and OK.
         [Fact]
         public void ReadOnlyLocksTheDialog()
         {
@@ -211,7 +211,7 @@ namespace PLCWinForm.Tests
                 c => Assert.False(c.Enabled));
         }
 
-        // Job 5: opened as the host opens an unlocked dialog (no FormSetReadOnly call), a loaded
+        // Opened as the host opens an unlocked dialog (no FormSetReadOnly call), a loaded
         // link enables the boxes of its protocol only.
         [Fact]
         public void LoadedLinkEnablesTheBoxesOfItsProtocol()
@@ -223,7 +223,7 @@ namespace PLCWinForm.Tests
             Assert.Equal(new[] { false, false, true, true, true }, boxes.Select(b => Get<Control>(b).Enabled));
         }
 
-        // Job 5: while monitoring, a changed link needs confirmation; Cancel keeps the dialog.
+        // While monitoring, a changed link needs confirmation; Cancel keeps the dialog.
         [Fact]
         public void MonitoringAsksBeforeApplyingAChange()
         {

@@ -112,7 +112,7 @@ namespace PLCWinForm.Tests
             }
         }
 
-        // Job 6: a link's table is loaded into the grid, hex addresses shown as hex, nothing red.
+        // A link's table is loaded into the grid, hex addresses shown as hex, nothing red.
         [Fact]
         public void TableIsLoadedIntoTheGrid()
         {
@@ -129,7 +129,7 @@ namespace PLCWinForm.Tests
             Assert.DoesNotContain(Grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()), c => c.Style.ForeColor == Color.Red);
         }
 
-        // Job 7: New, Insert, Up, Down, Delete and Clear.
+        // New, Insert, Up, Down, Delete and Clear.
         [Fact]
         public void RowsAreMadeMovedAndRemoved()
         {
@@ -155,7 +155,7 @@ namespace PLCWinForm.Tests
             Assert.Empty(Result());
         }
 
-        // Job 8: the pickers of the trigger, map and finish cells, the size check of the map
+        // The pickers of the trigger, map and finish cells, the size check of the map
         // variable, and the auto-create of an unknown name.
         [Fact]
         public void VariableCellsUsePickersAndAutoCreate()
@@ -176,7 +176,7 @@ namespace PLCWinForm.Tests
             Assert.Equal(new[] { "GVL.gbEmergency", "GVL.gaHolding", "8", "GVL.bDone" }, new[] { o.Trigger, o.Map, o.Count, o.Finish });
         }
 
-        // Job 9: the register column switches between Hex and Dec; the value stays the same.
+        // The register column switches between Hex and Dec; the value stays the same.
         [Fact]
         public void RegisterAddressesSwitchBetweenHexAndDec()
         {
@@ -190,7 +190,7 @@ namespace PLCWinForm.Tests
             Assert.Equal(new[] { "4096", "10" }, Grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[7].Value.ToString()));
         }
 
-        // Job 10: OK is refused while a cell is red, and otherwise gives the table's XML.
+        // OK is refused while a cell is red, and otherwise gives the table's XML.
         [Fact]
         public void OkRefusedWhileACellIsRedElseGivesTheTable()
         {

@@ -92,7 +92,7 @@ namespace PLCWinForm.Tests
             items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(Flatten(i.DropDownItems)));
 
         [Fact]
-        public void Job20_OpensPouWithTemplateKeywordsAndProjectNames()
+        public void OpensPouWithTemplateKeywordsAndProjectNames()
         {
             STEditor.STEditor program = View();
             StEditor decl = program.DeclarePage.CodePage;
@@ -112,7 +112,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job21_CompletesVariablesSnippetsMembersAndKeywords()
+        public void CompletesVariablesSnippetsMembersAndKeywords()
         {
             STEditor.STEditor view = View();
             StEditor body = view.BodyPage.CodePage;
@@ -168,7 +168,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job22_HoverShowsTheDeclaration()
+        public void HoverShowsTheDeclaration()
         {
             STEditor.STEditor view = View();
             StEditor body = view.BodyPage.CodePage;
@@ -182,7 +182,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job23_DeclaresANewNameAsGlobalAndRenamesItOnTheLine()
+        public void DeclaresANewNameAsGlobalAndRenamesItOnTheLine()
         {
             STEditor.STEditor view = View();
             StEditor body = view.BodyPage.CodePage;
@@ -207,7 +207,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job23_DeclaresANewLocalInTheDeclarationPart()
+        public void DeclaresANewLocalInTheDeclarationPart()
         {
             STEditor.STEditor view = View(body: string.Empty);
             Modal.Run(() => Type(view.BodyPage.CodePage, "nNew := nCount + 1;"), Modal.Reply(DialogResult.OK));
@@ -215,7 +215,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job24_CommentsAndUncommentsByKeysAndMenu()
+        public void CommentsAndUncommentsByKeysAndMenu()
         {
             StEditor body = View().BodyPage.CodePage;
             body.SetSelection(1, 2, 3, 3);
@@ -241,7 +241,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job25_FindsAndReplacesWithResults()
+        public void FindsAndReplacesWithResults()
         {
             STEditor.STEditor view = View();
             StEditor body = view.BodyPage.CodePage;
@@ -279,7 +279,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job26_ContextMenuGoesToVariableMonitorsMapsAndAsksTheHost()
+        public void ContextMenuGoesToVariableMonitorsMapsAndAsksTheHost()
         {
             STEditor.STEditor view = View();
             StEditor body = view.BodyPage.CodePage;
@@ -350,14 +350,14 @@ namespace PLCWinForm.Tests
         [InlineData("DATE_AND_TIME", "DT#2024-1-2-3:4:5", 0)]
         [InlineData("LTIME", "LTIME#5ns", 0)]
         [InlineData("LTIME", "LTIME#18446744073709551616ns", -3)]
-        public void Job27_StCheckAcceptsAndRejectsInitialValues(string type, string value, int expected, string message = null)
+        public void StCheckAcceptsAndRejectsInitialValues(string type, string value, int expected, string message = null)
         {
             Assert.Equal(expected, Check(type, value, out string msg));
             Assert.Equal(message ?? msg, msg);
         }
 
         [Fact]
-        public void Job27_EveryDefaultValuePassesItsCheck()
+        public void EveryDefaultValuePassesItsCheck()
         {
             foreach (string type in StCheck.ValidTypes.Where(t => t != "STRING"))
             {
@@ -366,7 +366,7 @@ namespace PLCWinForm.Tests
         }
 
         [Fact]
-        public void Job28_LexerInitLoadsKeywordsSnippetsFoldsAndStyles()
+        public void LexerInitLoadsKeywordsSnippetsFoldsAndStyles()
         {
             View();
             Assert.Equal(new[] { "1", "8", "9", "10", "11", "12" }, StLexer.ListKeyword.Select(k => k.SetId));

@@ -122,7 +122,6 @@ namespace PLCWinForm.Tests
             return cols;
         }
 
-        // Job 11
         [Fact]
         public void InitChartConfiguresSeriesColoursAndVisibilityAndReShowChartReplacesThem()
         {
@@ -147,7 +146,6 @@ namespace PLCWinForm.Tests
             Assert.Equal(new[] { "True", "False" }, vars.Select(v => v["Show"].InnerText));
         }
 
-        // Job 12
         [Fact]
         public void StartPlotsSamplesDecodedPerTypeScrollsAndStopAndClearDataEndIt()
         {
@@ -184,7 +182,6 @@ namespace PLCWinForm.Tests
             Assert.Equal(TimeSpan.FromSeconds(10).Ticks, chart.Plot.GetAxisLimits().XMax);
         }
 
-        // Job 13
         [Fact]
         public void RecordingSavedWithSaveDataToDbReloadsIntoAFreshView()
         {
@@ -222,7 +219,6 @@ namespace PLCWinForm.Tests
             Assert.True(s[7] > loaded, "samples past the loaded ones are stored");
         }
 
-        // Job 14
         [Fact]
         public void DragAndWheelBackInTimeReloadHistoryAndAutoScrollReturnsToLive()
         {
@@ -260,7 +256,6 @@ namespace PLCWinForm.Tests
             Assert.True(chart.Plot.GetAxisLimits().XMax >= Samples(view).t.Last(), "back to live");
         }
 
-        // Job 15
         [Fact]
         public void SwitchChannelPutsEachShownSeriesOnItsOwnChartAndBack()
         {
@@ -280,7 +275,6 @@ namespace PLCWinForm.Tests
             Assert.Equal(600, charts[0].Height);
         }
 
-        // Job 16
         [Fact]
         public void TriggerDrawsAVerticalLineOnEachChartUntilClearData()
         {
@@ -306,7 +300,6 @@ namespace PLCWinForm.Tests
             Assert.Empty(Columns(after, Color.DarkSeaGreen));
         }
 
-        // Job 17
         [Fact]
         public void HoverNearASampleShowsSeriesTimeAndValue()
         {
@@ -329,7 +322,6 @@ namespace PLCWinForm.Tests
             Assert.Equal("0s5.007ms", new WCLPlot().GetTickFormat(50070));
         }
 
-        // Job 18
         [Fact]
         public void ExportsWriteXmlDataPngAndCsv()
         {
@@ -383,7 +375,6 @@ namespace PLCWinForm.Tests
             Assert.All(vars, e => Assert.NotEqual("", e["Values"].InnerText));
         }
 
-        // Job 19
         [Fact]
         public void StatisticsAnswerFromTheRecordedSamples()
         {
