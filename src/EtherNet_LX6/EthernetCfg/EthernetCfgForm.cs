@@ -617,7 +617,7 @@ namespace PLCWinForm.EtherNet_LX6.EthernetCfg
 			return regex.IsMatch(ipAddress);
 		}
 
-		private unsafe int CheckData()
+		private int CheckData()
 		{
 			if (_cmbProtocolType.SelectedIndex == 0)
 			{
