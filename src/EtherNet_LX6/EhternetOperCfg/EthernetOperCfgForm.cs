@@ -663,7 +663,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                         // The map address column (9) minus 3 is the function-code column (6).
                         string functionCode = _dataGridView1.Rows[rowIndex].Cells[columnIndex - 3].Value.ToString();
                         List<string> vartypes = new List<string>() { "BOOL", "BYTE", "WORD", "DWORD", "LWORD", "SINT", "USINT", "INT", "UINT", "DINT", "UDINT", "LINT", "TIME", "TIME_OF_DAY", "DATE", "DATE_AND_TIME", "LTIME", "REAL", "LREAL" };
-                        bool isBit = false;
+                        bool isRegister = false;
 
                         int nIndex = GetSelectedComboBoxIndex(_dataGridView1.Rows[rowIndex].Cells[columnIndex - 3] as DataGridViewComboBoxCell);
 
@@ -676,23 +676,23 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                             vartypes.Add("REAL");
                             vartypes.RemoveAll(item => item == "BOOL");
                             vartypes.RemoveAll(item => item == "BYTE");
-                            isBit = true;
+                            isRegister = true;
                         }
                         else
                         {
                             vartypes.RemoveAll(item => item == "REAL");
                             vartypes.RemoveAll(item => item == "LREAL");
-                            isBit = false;
+                            isRegister = false;
                         }
                         int ret = PlcBridge.ManageWrapper.showVarInputHelp(ref sVarName, vartypes);
                         if (ret >= 0)
                         {
                             bool bInput = true;//true,输入变量；false,输出变量
                             List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                            int nAddress = 0;
+                            int nSizeBits = 0;
                             // sVarName is passed by ref, so the name written back to the cell is
                             // the form getVarInfoByName leaves in it.
-                            if (PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 1) < 0)
+                            if (PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 1) < 0)
                             {
                                 _dataGridView1.Rows[selectedCell.RowIndex].Cells[selectedCell.ColumnIndex].Style.ForeColor = Color.Red;
                                 _dataGridView1.BeginInvoke(new Action(() =>
@@ -714,10 +714,10 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                                 return;
                             }
                             int totalNum = 0;
-                            if (isBit)
+                            if (isRegister)
                             {
                                 // For register functions, each register counts as 16 against the
-                                // nAddress that getVarInfoByName returned, because a Modbus
+                                // nSizeBits that getVarInfoByName returned, because a Modbus
                                 // register is 16 bits wide. Example: 10 registers give 160. Coil
                                 // functions count one per point, so 10 coils give 10.
                                 totalNum = nOperNum * 16;
@@ -728,7 +728,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                             }
                             // Failing the size check keeps the chosen name but marks it red, and a
                             // red cell blocks OK until it is corrected.
-                            if (totalNum > nAddress)
+                            if (totalNum > nSizeBits)
                             {
                                 MessageBox.Show(Languange.GetString("MSG_36019", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 _dataGridView1.Rows[selectedCell.RowIndex].Cells[selectedCell.ColumnIndex].Style.ForeColor = Color.Red;
@@ -1791,8 +1791,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                int nAddress = 0;
-                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 0);
+                int nSizeBits = 0;
+                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 0);
                 if (ret < 0)
                 {
                     _dataGridView1.Rows[cell.RowIndex].Cells[cell.ColumnIndex].Style.ForeColor = Color.Red;
@@ -1826,7 +1826,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 int nRowIndex = cell.RowIndex;
                 int nColumnIndex = cell.ColumnIndex;
                 List<string> vartypes = new List<string>() { "BOOL", "BYTE", "WORD", "DWORD", "LWORD", "SINT", "USINT", "INT", "UINT", "DINT", "UDINT", "LINT", "TIME", "TIME_OF_DAY", "DATE", "DATE_AND_TIME", "LTIME", "REAL", "LREAL" };
-                bool isBit = false;
+                bool isRegister = false;
                 int nIndex = GetSelectedComboBoxIndex(_dataGridView1.Rows[nRowIndex].Cells[nColumnIndex - 3] as DataGridViewComboBoxCell);
                 // Same rule as the picker: register functions (2, 3, 5, 7 in the eight-item list)
                 // exclude BOOL and BYTE, and coil functions exclude REAL and LREAL.
@@ -1834,20 +1834,20 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     vartypes.RemoveAll(item => item == "BOOL");
                     vartypes.RemoveAll(item => item == "BYTE");
-                    isBit = true;
+                    isRegister = true;
                 }
                 else
                 {
                     vartypes.RemoveAll(item => item == "REAL");
                     vartypes.RemoveAll(item => item == "LREAL");
-                    isBit = false;
+                    isRegister = false;
                 }
                 string sVarName = cell.FormattedValue.ToString();
 
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                int nAddress = 0;
-                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 1);
+                int nSizeBits = 0;
+                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 1);
                 if (ret < 0)
                 {
                     vType.Add(string.Empty);
@@ -1865,7 +1865,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     return false;
                 }
                 int totalNum = 0;
-                if (isBit)
+                if (isRegister)
                 {
                     totalNum = nOperNum * 16;
                 }
@@ -1873,7 +1873,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     totalNum = nOperNum;
                 }
-                if (totalNum > nAddress)
+                if (totalNum > nSizeBits)
                 {
                     _dataGridView1.Rows[cell.RowIndex].Cells[cell.ColumnIndex].Style.ForeColor = Color.Red;
                     return false;
@@ -1891,7 +1891,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 if (vType.Count > 1 && vType[1] != string.Empty)
                 {
-                    if ((!isBit) || (isBit && vType[1] != "BIT"))
+                    if ((!isRegister) || (isRegister && vType[1] != "BIT"))
                     {
                         _dataGridView1.Rows[cell.RowIndex].Cells[cell.ColumnIndex].Value = sVarName;
                         _dataGridView1.Rows[cell.RowIndex].Cells[cell.ColumnIndex].Style.ForeColor = Color.Black;
@@ -2152,8 +2152,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     string sVarName = updateCellEven.FormattedValue.ToString();
                     bool bInput = true;//true,输入变量；false,输出变量
                     List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                    int nAddress = 0;
-                    int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 0);
+                    int nSizeBits = 0;
+                    int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 0);
                     if (ret < 0)
                     {
                         string newVarName = string.Empty;
@@ -2296,7 +2296,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             int nRowIndex = updateCellEven.RowIndex;
             int nColumnIndex = updateCellEven.ColumnIndex;
             List<string> vartypes = new List<string>() { "BOOL", "BYTE", "WORD", "DWORD", "LWORD", "SINT", "USINT", "INT", "UINT", "DINT", "UDINT", "LINT", "TIME", "TIME_OF_DAY", "DATE", "DATE_AND_TIME", "LTIME", "REAL", "LREAL" };
-            bool isBit = false;
+            bool isRegister = false;
             string typeResource;
             // The type rule comes from the function already committed in column 6 (map address
             // minus 3).
@@ -2306,14 +2306,14 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 vartypes.RemoveAll(item => item == "BOOL");
                 vartypes.RemoveAll(item => item == "BYTE");
                 vartypes.Add("REAL");
-                isBit = true;
+                isRegister = true;
                 typeResource = "MSG_36050";//REAL寄存器 REAL类型
             }
             else
             {
                 vartypes.RemoveAll(item => item == "REAL");
                 vartypes.RemoveAll(item => item == "LREAL");
-                isBit = false;
+                isRegister = false;
                 typeResource = "MSG_36044";//bool类型
             }
             if (updateCellEven.FormattedValue.ToString().Length != 0)
@@ -2322,8 +2322,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
 
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                int nAddress = 0;
-                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 1);
+                int nSizeBits = 0;
+                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 1);
                 string sErrMsg = string.Empty;
                 if (ret < 0)
                 {
@@ -2370,7 +2370,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     // a comma.
                     foreach (string item in vartypes)
                     {
-                        if (!isBit || (isBit && item != "BYTE" && item != "SINT" && item != "USINT"))
+                        if (!isRegister || (isRegister && item != "BYTE" && item != "SINT" && item != "USINT"))
                         {
                             sVarType += item + ",";
                         }
@@ -2394,9 +2394,9 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Value = newVarName;
                     }));
-                    // The new variable is looked up again to get its types and nAddress for the
+                    // The new variable is looked up again to get its types and nSizeBits for the
                     // checks that follow; its full name is the one a later write puts in the cell.
-                    if (PlcBridge.ManageWrapper.getVarInfoByName(ref newVarName, ref bInput, ref vType, ref nAddress, 1) < 0)
+                    if (PlcBridge.ManageWrapper.getVarInfoByName(ref newVarName, ref bInput, ref vType, ref nSizeBits, 1) < 0)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         return false;
@@ -2415,7 +2415,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 if (vType.Count > 1 && vType[1] != string.Empty)
                 {
-                    if ((!isBit) || (isBit && vType[1] != "BIT"))
+                    if ((!isRegister) || (isRegister && vType[1] != "BIT"))
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Black;
                         result1 = true;
@@ -2443,7 +2443,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     return false;
                 }
                 int totalNum = 0;
-                if (isBit)
+                if (isRegister)
                 {
                     totalNum = nOperNum * 16;
                 }
@@ -2451,7 +2451,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     totalNum = nOperNum;
                 }
-                if (totalNum > nAddress)
+                if (totalNum > nSizeBits)
                 {
                     MessageBox.Show(Languange.GetString("MSG_36019", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
@@ -2553,8 +2553,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 string sVarName = updateCellEven.FormattedValue.ToString();
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                int nAddress = 0;
-                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 0);
+                int nSizeBits = 0;
+                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 0);
                 if (ret < 0)
                 {
                     string newVarName = string.Empty;
@@ -2675,7 +2675,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 // come from the new text.
                 string functionCode = updateCellEven.FormattedValue.ToString();
                 List<string> vartypes = new List<string>() { "BOOL", "BYTE", "WORD", "DWORD", "LWORD", "SINT", "USINT", "INT", "UINT", "DINT", "UDINT", "LINT", "TIME", "TIME_OF_DAY", "DATE", "DATE_AND_TIME", "LTIME", "REAL", "LREAL" };
-                bool isBit = false;
+                bool isRegister = false;
 
                 // 功能码索引
                 int nIndex = funCodeColumn.Items.IndexOf(functionCode);
@@ -2686,13 +2686,13 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     vartypes.Add("REAL");
                     vartypes.RemoveAll(item => item == "BOOL");
                     vartypes.RemoveAll(item => item == "BYTE");
-                    isBit = true;
+                    isRegister = true;
                 }
                 else
                 {
                     vartypes.RemoveAll(item => item == "REAL");
                     vartypes.RemoveAll(item => item == "LREAL");
-                    isBit = false;
+                    isRegister = false;
                 }
                 string sVarName = string.Empty;
                 if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3].Value != null)
@@ -2702,7 +2702,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
 
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                int nAddress = 0;
+                int nSizeBits = 0;
                 bool flag = true;
                 // Offsets from the function column: +2 is the count (8) and +3 is the map address
                 // (9). Every problem found is added to one message, and the last offending cell
@@ -2764,7 +2764,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 // The map address is checked again under the new function's type rule, because
                 // changing the function can invalidate a variable that was accepted before.
-                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 1);
+                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 1);
                 if (ret < 0)
                 {
                     flag = false;
@@ -2783,7 +2783,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 if ((!result) && (vType.Count > 1 && vType[1] != string.Empty))
                 {
-                    if ((!isBit) || (isBit && vType[1] != "BIT"))
+                    if ((!isRegister) || (isRegister && vType[1] != "BIT"))
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Black;
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3].Style.ForeColor = Color.Black;
@@ -2806,7 +2806,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
 
                 int totalNum = 0;
-                if (isBit)
+                if (isRegister)
                 {
                     totalNum = nOperNum * 16;
                 }
@@ -2814,9 +2814,9 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     totalNum = nOperNum;
                 }
-                // This compares against nAddress as returned for the mapped variable. Example: 8
+                // This compares against nSizeBits as returned for the mapped variable. Example: 8
                 // registers need 128, while 8 coils need 8.
-                if (totalNum > nAddress)
+                if (totalNum > nSizeBits)
                 {
                     errorString += Languange.GetString("MSG_36019", "PLCWinForm", "MSG");
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3].Style.ForeColor = Color.Red;
@@ -2824,7 +2824,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 if (!flag)
                 {
-                    if (isBit)
+                    if (isRegister)
                     {
                         errorString += Languange.GetString("MSG_36050", "PLCWinForm", "MSG");
                     }
@@ -2866,7 +2866,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             int nRowIndex = updateCellEven.RowIndex;
             int nColumnIndex = updateCellEven.ColumnIndex;
             List<string> vartypes = new List<string>() { "BOOL", "BYTE", "WORD", "DWORD", "LWORD", "SINT", "USINT", "INT", "UINT", "DINT", "UDINT", "LINT", "TIME", "TIME_OF_DAY", "DATE", "DATE_AND_TIME", "LTIME", "REAL", "LREAL" };
-            bool isBit = false;
+            bool isRegister = false;
             string typeResource;
             // Offsets from the count column: -2 is the function (6) and +1 is the map address (9).
             // The type rule follows the function already committed.
@@ -2876,14 +2876,14 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 vartypes.RemoveAll(item => item == "BOOL");
                 vartypes.RemoveAll(item => item == "BYTE");
                 vartypes.Add("REAL");
-                isBit = true;
+                isRegister = true;
                 typeResource = "MSG_36050";//REAL寄存器 REAL类型
             }
             else
             {
                 vartypes.RemoveAll(item => item == "REAL");
                 vartypes.RemoveAll(item => item == "LREAL");
-                isBit = false;
+                isRegister = false;
                 typeResource = "MSG_36044";//bool类型
             }
             if (updateCellEven.FormattedValue.ToString().Length != 0)
@@ -2892,8 +2892,8 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
 
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
-                int nAddress = 0;
-                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nAddress, 1);
+                int nSizeBits = 0;
+                int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 1);
                 string sErrMsg = string.Empty;
                 // Only a name that is both unknown and not a valid variable name is reported here.
                 if (ret < 0 && PlcBridge.ManageWrapper.CVarDataMgr_isValidVarName(sVarName, ref sErrMsg) < 0)
@@ -2917,7 +2917,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     }));
                     return false;
                 }
-                if (isBit)
+                if (isRegister)
                 {
                     totalNum = nOperNum * 16;
                 }
@@ -2925,7 +2925,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     totalNum = nOperNum;
                 }
-                if (totalNum > nAddress)
+                if (totalNum > nSizeBits)
                 {
                     // A count too large for the mapped variable marks the count cell, not the map
                     // cell.
