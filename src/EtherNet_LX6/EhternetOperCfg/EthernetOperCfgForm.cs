@@ -618,18 +618,18 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             }
             if (_dataGridView1.Columns[e.ColumnIndex] is ButtonTextBoxColumn && e.RowIndex >= 0)
             {
-                if (_dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex] is ButtonTextBoxCell cellType)
+                if (_dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex] is ButtonTextBoxCell buttonCell)
                 {
                     // Removing the handler before adding it keeps exactly one subscription per
                     // cell, however often the cell is clicked. A cell object that replaces an
                     // earlier one has to be clicked again before it is wired.
-                    cellType.TableButtonClicked -= Cell_ButtonClicked;
-                    cellType.TableButtonClicked += Cell_ButtonClicked;
+                    buttonCell.TableButtonClicked -= Cell_ButtonClicked;
+                    buttonCell.TableButtonClicked += Cell_ButtonClicked;
                 }
             }
             else if (_dataGridView1.Columns[e.ColumnIndex] is DataGridViewComboBoxColumn && e.RowIndex >= 0)
             {
-                DataGridViewComboBoxCell cellType = _dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex] as DataGridViewComboBoxCell;
+                DataGridViewComboBoxCell comboCell = _dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex] as DataGridViewComboBoxCell;
                 // Combo cells enter edit on a single click.
                 // Mono makes the BindingContext on a combo's first edit and its rebind commits the cell empty; make it before.
                 _ = _dataGridView1.BindingContext;
@@ -637,7 +637,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     _dataGridView1.BeginEdit(false);
                 }
-                _dataGridView1.CurrentCell = cellType;
+                _dataGridView1.CurrentCell = comboCell;
             }
         }
 
@@ -1451,34 +1451,34 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             int nRow = _dataGridView1.CurrentCell.RowIndex;
             int nColumn = _dataGridView1.CurrentCell.ColumnIndex;
 
-            DataGridViewCell cell5 = _dataGridView1.Rows[nRow].Cells[nColumn + 1];
+            DataGridViewCell cycleCell = _dataGridView1.Rows[nRow].Cells[nColumn + 1];
             // Item 0 is periodic trigger: the cycle cell is reopened with 1000 ms. Item 1 is edge
             // trigger: the cycle cell is emptied and locked, and an empty trigger condition gets
             // "M0", because CheckTriggerConditon rejects an empty condition for edge trigger. The
             // offsets +1 and +2 assume the trigger mode column is 3.
             if (nIndex == 0)
             {
-                cell5.ReadOnly = false;
-                cell5.Value = "1000";
-                cell5.Style.BackColor = Color.White;
-                cell5.Style.ForeColor = Color.Black;
-                DataGridViewCell cell6 = _dataGridView1.Rows[nRow].Cells[nColumn + 2];
-                if (cell6.Value == null || cell6.Value.ToString() == string.Empty)
+                cycleCell.ReadOnly = false;
+                cycleCell.Value = "1000";
+                cycleCell.Style.BackColor = Color.White;
+                cycleCell.Style.ForeColor = Color.Black;
+                DataGridViewCell conditionCell = _dataGridView1.Rows[nRow].Cells[nColumn + 2];
+                if (conditionCell.Value == null || conditionCell.Value.ToString() == string.Empty)
                 {
-                    cell6.Value = string.Empty;
-                    cell6.Style.ForeColor = Color.Black;
+                    conditionCell.Value = string.Empty;
+                    conditionCell.Style.ForeColor = Color.Black;
                 }
             }
             else if (nIndex == 1)
             {
-                cell5.Value = string.Empty;
-                cell5.ReadOnly = true;
-                cell5.Style.BackColor = Color.LightGray;
-                DataGridViewCell cell6 = _dataGridView1.Rows[nRow].Cells[nColumn + 2];
-                if (cell6.Value == null || cell6.Value.ToString() == string.Empty)
+                cycleCell.Value = string.Empty;
+                cycleCell.ReadOnly = true;
+                cycleCell.Style.BackColor = Color.LightGray;
+                DataGridViewCell conditionCell = _dataGridView1.Rows[nRow].Cells[nColumn + 2];
+                if (conditionCell.Value == null || conditionCell.Value.ToString() == string.Empty)
                 {
-                    cell6.Value = "M0";
-                    cell6.Style.ForeColor = Color.Black;
+                    conditionCell.Value = "M0";
+                    conditionCell.Style.ForeColor = Color.Black;
                 }
             }
         }
@@ -2403,13 +2403,13 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     }
                     sVarName = newVarName;
                 }
-                bool result1 = false;
+                bool isTypeValid = false;
                 foreach (string item in vartypes)
                 {
                     if (bInput && vType.Count > 0 && item == vType[0])
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Black;
-                        result1 = true;
+                        isTypeValid = true;
                         break;
                     }
                 }
@@ -2418,14 +2418,14 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     if ((!isRegister) || (isRegister && vType[1] != "BIT"))
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Black;
-                        result1 = true;
+                        isTypeValid = true;
                         _dataGridView1.BeginInvoke(new Action(() =>
                         {
                             _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Value = sVarName;
                         }));
                     }
                 }
-                if (!result1)
+                if (!isTypeValid)
                 {
                     MessageBox.Show(Languange.GetString(typeResource, "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
@@ -2703,7 +2703,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 bool bInput = true;//true,输入变量；false,输出变量
                 List<string> vType = new List<string>();//顺序为变量类型，变量系统类型
                 int nSizeBits = 0;
-                bool flag = true;
+                bool isMapVarValid = true;
                 // Offsets from the function column: +2 is the count (8) and +3 is the map address
                 // (9). Every problem found is added to one message, and the last offending cell
                 // becomes current once validation ends.
@@ -2767,7 +2767,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 int ret = PlcBridge.ManageWrapper.getVarInfoByName(ref sVarName, ref bInput, ref vType, ref nSizeBits, 1);
                 if (ret < 0)
                 {
-                    flag = false;
+                    isMapVarValid = false;
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3].Style.ForeColor = Color.Red;
                     selectCell = _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3];
                 }
@@ -2792,7 +2792,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 if (!result)
                 {
-                    flag = false;
+                    isMapVarValid = false;
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3].Style.ForeColor = Color.Red;
                     selectCell = _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3];
                 }
@@ -2822,7 +2822,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3].Style.ForeColor = Color.Red;
                     selectCell = _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 3];
                 }
-                if (!flag)
+                if (!isMapVarValid)
                 {
                     if (isRegister)
                     {
@@ -2938,11 +2938,11 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             // eight functions is accepted.
             if (_dataGridView1.Columns[updateCellEven.ColumnIndex].Name == "operNumColumn")                                     //操作点数
             {
-                int nOperNum1 = 0;
+                int nCount = 0;
                 if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36065", "PLCWinForm", "STR")   //读线圈状态（0x01）
                     || _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36066", "PLCWinForm", "STR"))    //读离散量输入状态（0x02）
                 {
-                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nOperNum1) || nOperNum1 > 2000 || nOperNum1 < 1)
+                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nCount) || nCount > 2000 || nCount < 1)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         MessageBox.Show(Languange.GetString("MSG_36038", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2951,7 +2951,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36071", "PLCWinForm", "STR"))//写多个线圈状态（0x0F）
                 {
-                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nOperNum1) || nOperNum1 > 1968 || nOperNum1 < 1)
+                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nCount) || nCount > 1968 || nCount < 1)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         MessageBox.Show(Languange.GetString("MSG_36039", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2961,7 +2961,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36067", "PLCWinForm", "STR")  //读保存寄存器（0x03）
                     || _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36068", "PLCWinForm", "STR")) //读输入寄存器（0x04）
                 {
-                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nOperNum1) || nOperNum1 > 125 || nOperNum1 < 1)
+                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nCount) || nCount > 125 || nCount < 1)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         MessageBox.Show(Languange.GetString("MSG_36040", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2970,7 +2970,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 }
                 else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36072", "PLCWinForm", "STR"))//写多个保持寄存器（0x10）
                 {
-                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nOperNum1) || nOperNum1 > 123 || nOperNum1 < 1)
+                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nCount) || nCount > 123 || nCount < 1)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         MessageBox.Show(Languange.GetString("MSG_36041", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2980,7 +2980,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 else if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36069", "PLCWinForm", "STR")   //写线圈状态（0x05）
                     || _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 2].Value.ToString() == Languange.GetString("STR_36070", "PLCWinForm", "STR")) //写单个保存寄存器（0x06）
                 {
-                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nOperNum1) || nOperNum1 != 1)
+                    if (!int.TryParse(updateCellEven.FormattedValue.ToString(), out nCount) || nCount != 1)
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Style.ForeColor = Color.Red;
                         MessageBox.Show(Languange.GetString("MSG_36042", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
