@@ -785,9 +785,9 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     DataGridViewRow insertRow = _dataGridView1.Rows[nRowIndex];
                     bool isErrorRow = false;
-                    foreach (var cell in insertRow.Cells)
+                    foreach (DataGridViewCell cell in insertRow.Cells)
                     {
-                        if (((DataGridViewCell)cell).Style.ForeColor == Color.Red)
+                        if (cell.Style.ForeColor == Color.Red)
                         {
                             isErrorRow = true;
                             break;
@@ -1505,7 +1505,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             // Only cells that parse as decimal integers are converted.
             foreach (DataGridViewRow row in _dataGridView1.Rows)
             {
-                var dtCell = row.Cells["slaveRegisterAddrColumn"]; ;
+                var dtCell = row.Cells["slaveRegisterAddrColumn"];
                 if (dtCell.Value != null && !string.IsNullOrEmpty(dtCell.Value.ToString()))
                 {
                     if (int.TryParse(dtCell.Value.ToString(), out int nNum))
@@ -1535,14 +1535,13 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
 
             foreach (DataGridViewRow row in _dataGridView1.Rows)
             {
-                var dtCell = row.Cells["slaveRegisterAddrColumn"]; ;
+                var dtCell = row.Cells["slaveRegisterAddrColumn"];
                 if (dtCell.Value != null && !string.IsNullOrEmpty(dtCell.Value.ToString()))
                 {
                     // Every non-empty cell must hold hex text here, or Convert.ToInt32 throws
                     // FormatException. The cell receives an int rather than a string. Example:
                     // "0A" becomes 10.
-                    int nNum = Convert.ToInt32(dtCell.Value.ToString(), 16);
-                    dtCell.Value = nNum;
+                    dtCell.Value = Convert.ToInt32(dtCell.Value.ToString(), 16);
                 }
             }
         }
@@ -1665,8 +1664,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
             {
                 if (_dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex] is ButtonTextBoxCell cell)
                 {
-                    object cellValueObj = cell.Value;
-                    string cellText = cellValueObj?.ToString();
+                    string cellText = cell.Value?.ToString();
                     if (!string.IsNullOrEmpty(cellText))
                     {
                         // 使用Graphics.MeasureString来测量文本宽度
@@ -2244,7 +2242,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                     {
                         _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Value = sVarName;
                     }));
-                    if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 6].Value.ToString() == sVarName.ToString()
+                    if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex + 6].Value.ToString() == sVarName
                     && updateCellEven.FormattedValue.ToString() != string.Empty)//mapAddrColunm
                     {
                         MessageBox.Show(Languange.GetString("MSG_36020", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2631,7 +2629,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     _dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex].Value = sVarName;
                 }));
-                if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 6].Value.ToString() == sVarName.ToString()
+                if (_dataGridView1.Rows[updateCellEven.RowIndex].Cells[updateCellEven.ColumnIndex - 6].Value.ToString() == sVarName
                     && updateCellEven.FormattedValue.ToString() != string.Empty)
                 {
                     MessageBox.Show(Languange.GetString("MSG_36020", "PLCWinForm", "MSG"), Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2839,7 +2837,7 @@ namespace PLCWinForm.EtherNet_LX6.EhternetOperCfg
                 {
                     if (errorString != string.Empty)
                     {
-                        MessageBox.Show(errorString ?? "", Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(errorString, Languange.GetString("57344", "PLCEditor", "Num"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     _dataGridView1.BeginInvoke(new Action(() =>
                     {
