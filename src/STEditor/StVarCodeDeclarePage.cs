@@ -560,9 +560,9 @@ namespace PLCWinForm.STEditor
                             // A base-prefixed value is rewritten with its leading zeros stripped,
                             // e.g. "16#00FF" becomes "16#FF"; if every digit is zero, "0" is kept
                             // so "2#000" becomes "2#0".
-                            string sFreq2 = sRealValue.TrimStart('0');
-                            sFreq2 = string.IsNullOrEmpty(sFreq2) ? "0" : sFreq2;
-                            sValue = string.Format("{0}#{1}", nSystem, sFreq2);
+                            string sDigits = sRealValue.TrimStart('0');
+                            sDigits = string.IsNullOrEmpty(sDigits) ? "0" : sDigits;
+                            sValue = string.Format("{0}#{1}", nSystem, sDigits);
                             break;
                     }
 
@@ -571,27 +571,27 @@ namespace PLCWinForm.STEditor
             }
 
             // 执行有符号数
-            long nMin1 = 0, nMax1 = 0, nTempVal2 = 0;
+            long nSignedMin = 0, nSignedMax = 0, nSignedVal = 0;
 
             if (sDataType.Equals("SINT"))
             {
-                nMin1 = IntegerLimits.INT8_MIN;
-                nMax1 = IntegerLimits.INT8_MAX;
+                nSignedMin = IntegerLimits.INT8_MIN;
+                nSignedMax = IntegerLimits.INT8_MAX;
             }
             else if (sDataType.Equals("INT"))
             {
-                nMin1 = IntegerLimits.INT16_MIN;
-                nMax1 = IntegerLimits.INT16_MAX;
+                nSignedMin = IntegerLimits.INT16_MIN;
+                nSignedMax = IntegerLimits.INT16_MAX;
             }
             else if (sDataType.Equals("DINT"))
             {
-                nMin1 = IntegerLimits.INT32_MIN;
-                nMax1 = IntegerLimits.INT32_MAX;
+                nSignedMin = IntegerLimits.INT32_MIN;
+                nSignedMax = IntegerLimits.INT32_MAX;
             }
             else if (sDataType.Equals("LINT"))
             {
-                nMin1 = IntegerLimits.INT64_MIN;
-                nMax1 = IntegerLimits.INT64_MAX;
+                nSignedMin = IntegerLimits.INT64_MIN;
+                nSignedMax = IntegerLimits.INT64_MAX;
             }
             else
             {
@@ -604,15 +604,15 @@ namespace PLCWinForm.STEditor
             {
                 // Convert.ToInt64 with base 2, 8 or 16 reads the digits as a two's-complement bit
                 // pattern, while base 10 accepts a leading minus sign.
-                nTempVal2 = Convert.ToInt64(sRealValue, nSystem);
-                if (nTempVal2 < nMin1 || nTempVal2 > nMax1)
+                nSignedVal = Convert.ToInt64(sRealValue, nSystem);
+                if (nSignedVal < nSignedMin || nSignedVal > nSignedMax)
                 {
                     throw new ArgumentOutOfRangeException();
                 }
             }
             catch (Exception e) when (e is ArgumentOutOfRangeException || e is OverflowException)
             {
-                sErrorMsg = string.Format("请输入{0}~{1}之间的整数", nMin1, nMax1);
+                sErrorMsg = string.Format("请输入{0}~{1}之间的整数", nSignedMin, nSignedMax);
                 return -3;
             }
 
@@ -623,9 +623,9 @@ namespace PLCWinForm.STEditor
                 case 16:
                     // The same normalisation as the unsigned path: "8#0017" is written back as
                     // "8#17", and "8#00" as "8#0".
-                    string sFreq = sRealValue.TrimStart('0');
-                    sFreq = string.IsNullOrEmpty(sFreq) ? "0" : sFreq;
-                    sValue = string.Format("{0}#{1}", nSystem, sFreq);
+                    string sDigits = sRealValue.TrimStart('0');
+                    sDigits = string.IsNullOrEmpty(sDigits) ? "0" : sDigits;
+                    sValue = string.Format("{0}#{1}", nSystem, sDigits);
                     break;
             }
 
