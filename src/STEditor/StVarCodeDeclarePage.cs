@@ -789,7 +789,7 @@ namespace PLCWinForm.STEditor
                     sTimeVal = RemoveChar(sTimeVal, new char[]{'m', 's', 'M', 'S'});
                     // 4294967295 is the largest 32-bit unsigned value, so a TIME is limited to
                     // that many milliseconds.
-                    long nMaxVal = 4294967295;
+                    long nMaxVal = IntegerLimits.UINT32_MAX;
                     long nValue = long.Parse(sTimeVal);
                     try
                     {
