@@ -820,17 +820,17 @@ namespace PLCWinForm.STEditor
 
             _varDefineData.Clear();
 
-            List<ManagedVariableInfo> listGooseDefine = new List<ManagedVariableInfo>();
+            List<ManagedVariableInfo> listAutoDefine = new List<ManagedVariableInfo>();
 
             int innerLineID = e.StartLine - offsetLine;
 
             // 插入DataTable
-            if (PlcBridge.ManageWrapper.getSTAutoCreateVarinfo(_parentViewName, strChecktext, listGooseDefine) >= 0)
+            if (PlcBridge.ManageWrapper.getSTAutoCreateVarinfo(_parentViewName, strChecktext, listAutoDefine) >= 0)
             {
                 string strMultiDefine = string.Empty;
-                List<ManagedVariableInfo> listGooseDefineFactor = new List<ManagedVariableInfo>();
+                List<ManagedVariableInfo> listLineDefine = new List<ManagedVariableInfo>();
                 
-                foreach (var piece in listGooseDefine)
+                foreach (var piece in listAutoDefine)
                 {
                     // Only declarations that start on the changed line are offered. The list is
                     // treated as sorted by start line, so the loop stops at the first later entry.
@@ -851,7 +851,7 @@ namespace PLCWinForm.STEditor
                         continue;
                     }
 
-                    listGooseDefineFactor.Add(piece);
+                    listLineDefine.Add(piece);
                 }
 
                 if (strMultiDefine.Length > 0)
@@ -870,7 +870,7 @@ namespace PLCWinForm.STEditor
                 bool bModified = false;
                 var mapRename = new Dictionary<string, string>();
                 var listDeclare = new List<ManagedVariableInfo>();
-                foreach (var variable in listGooseDefineFactor)
+                foreach (var variable in listLineDefine)
                 {
                     // An empty block type is treated as a plain VAR.
                     if (variable.BlockType.Length == 0)
@@ -878,8 +878,8 @@ namespace PLCWinForm.STEditor
                         variable.BlockType = "VAR";
                     }
 
-                    string parentViewName = (_parentForm as STEditor)?.ParentViewName ?? string.Empty;
-                    string strGroupDoName = string.Empty;
+                    string strGroupName = (_parentForm as STEditor)?.ParentViewName ?? string.Empty;
+                    string strSaveGroup = string.Empty;
                     string strSaveType = string.Empty;
 
                     // 第一个是原类型，第二个是传出参数
@@ -891,28 +891,28 @@ namespace PLCWinForm.STEditor
                         // A global without a group name defaults to "GVL". With "VAR_GLOBAL
                         // <group>", the group becomes the prefix and the block type is reduced to
                         // VAR_GLOBAL.
-                        parentViewName = "GVL";
+                        strGroupName = "GVL";
                         int index = variable.BlockType.IndexOf(" ");
                         if (index >= 0)
                         {
-                            parentViewName = variable.BlockType.Substring(index + 1);
+                            strGroupName = variable.BlockType.Substring(index + 1);
                             variable.BlockType = "VAR_GLOBAL";
                         }
 
-                        strVarName = parentViewName + "." + strVarName;
+                        strVarName = strGroupName + "." + strVarName;
                     }
 
                     IntPtr parentWndPtr = (_parentForm as STEditor)?.ParentViewPtr ?? IntPtr.Zero;
-                    if (PlcBridge.ManageWrapper.showCVarAutoCreateDlg(parentWndPtr, strVarName, ref strSaveType, ref strGroupDoName, ref strDataType) >= 0)
+                    if (PlcBridge.ManageWrapper.showCVarAutoCreateDlg(parentWndPtr, strVarName, ref strSaveType, ref strSaveGroup, ref strDataType) >= 0)
                     {
                         //需要重命名
                         if (variable.BlockType != strSaveType ||
-                            parentViewName != strGroupDoName)
+                            strGroupName != strSaveGroup)
                         {
                             string strKey = string.Empty;
                             if (variable.BlockType.Contains("VAR_GLOBAL"))
                             {
-                                strKey = parentViewName + "." + variable.Name;
+                                strKey = strGroupName + "." + variable.Name;
                             }
                             else
                             {
@@ -922,7 +922,7 @@ namespace PLCWinForm.STEditor
                             string strValue = string.Empty;
                             if (strSaveType.Contains("VAR_GLOBAL"))
                             {
-                                strValue = strGroupDoName + "." + variable.Name;
+                                strValue = strSaveGroup + "." + variable.Name;
                             }
                             else
                             {
@@ -935,7 +935,7 @@ namespace PLCWinForm.STEditor
                         }
 
                         // A variable of this POU goes to its declaration part; a global one stays in its GVL.
-                        if (strGroupDoName == _parentViewName)
+                        if (strSaveGroup == _parentViewName)
                         {
                             listDeclare.Add(new ManagedVariableInfo { Name = variable.Name, BlockType = strSaveType, DataType = strDataType });
                         }
@@ -956,7 +956,7 @@ namespace PLCWinForm.STEditor
                     }
                 }
 
-                (_parentForm as Control).Focus();
+                _parentForm.Focus();
             }
         }
         /// <summary>
