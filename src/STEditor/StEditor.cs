@@ -1262,10 +1262,10 @@ namespace PLCWinForm.STEditor
             {
                 // Find-all walks every line in the chosen direction and collects all matches
                 // without moving the caret or marking anything.
-                int syllableIndex = searchUp ? items.Count() - 1 : 0;
-                while (syllableIndex >= 0 && syllableIndex < items.Count())
+                int lineIndex = searchUp ? items.Count() - 1 : 0;
+                while (lineIndex >= 0 && lineIndex < items.Count())
                 {
-                    MatchCollection mc = regex.Matches(items[syllableIndex]);
+                    MatchCollection mc = regex.Matches(items[lineIndex]);
                     string strnewtxt = string.Empty;
                     for (int i = 0; i < mc.Count; i++)
                     {
@@ -1273,10 +1273,10 @@ namespace PLCWinForm.STEditor
 
                         // GetLine is 1-based, hence index + 1. If the line has no lexem data, the
                         // raw regex match text is kept.
-                        ILexemLine txtline = GetLine(syllableIndex + 1);
+                        ILexemLine txtline = GetLine(lineIndex + 1);
                         if (txtline != null)
                         {
-                            string strnewtxt2 = string.Empty;
+                            string lexemText = string.Empty;
 
                             // 返回的结果要是词素对应的Text
                             foreach (ILexem lex in txtline.LineLexems)
@@ -1288,32 +1288,32 @@ namespace PLCWinForm.STEditor
                                 // slice.
                                 if (lex.Column + lex.Length - 1 >= mc[i].Index + 1)
                                 {
-                                    strnewtxt2 = strnewtxt2 + lex.Text;
-                                    if (strnewtxt2.Length >= strnewtxt.Length)
+                                    lexemText = lexemText + lex.Text;
+                                    if (lexemText.Length >= strnewtxt.Length)
                                     {
                                         break;
                                     }
                                 }
                             }
 
-                            if (!string.IsNullOrEmpty(strnewtxt2))
+                            if (!string.IsNullOrEmpty(lexemText))
                             {
-                                strnewtxt = strnewtxt2;
+                                strnewtxt = lexemText;
                             }
                         }
 
-                        results.Add(new SRResult(syllableIndex + 1, mc[i].Index + 1, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
+                        results.Add(new SRResult(lineIndex + 1, mc[i].Index + 1, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
                             (int)STCommon.PouType.PT_BODY_SEARCH, text.Length, pouName, strnewtxt, string.Empty));
                     }
 
                     // 移动到下一行
                     if (searchUp)
                     {
-                        syllableIndex--;
+                        lineIndex--;
                     }
                     else
                     {
-                        syllableIndex++;
+                        lineIndex++;
                     }
                 }
             }
@@ -1323,14 +1323,14 @@ namespace PLCWinForm.STEditor
                 // With no previous line, the search starts at the last line when going up and at
                 // the first line when going down. Otherwise it resumes on the previous line,
                 // converted to a 0-based index.
-                int syllableIndex = preLineNumber <= 0 ? (searchUp ? items.Count() - 1 : 0) : preLineNumber - 1;
+                int lineIndex = preLineNumber <= 0 ? (searchUp ? items.Count() - 1 : 0) : preLineNumber - 1;
                 // preColNumber is a 1-based column. Searching down resumes from that column;
                 // searching up only considers text left of it. A value of 0 or less means the
                 // whole line.
                 int maxIndex = preColNumber <= 0 ? 0 : preColNumber - 1;
-                while (syllableIndex >= 0 && syllableIndex < items.Count())
+                while (lineIndex >= 0 && lineIndex < items.Count())
                 {
-                    string strItem = items[syllableIndex];
+                    string strItem = items[lineIndex];
                     // If the stored column is past the line end, the line is searched whole
                     // instead of being cut, because Substring would throw.
                     if (maxIndex >= 0 && maxIndex <= strItem.Length)
@@ -1346,15 +1346,15 @@ namespace PLCWinForm.STEditor
                         // a match at index 2 of the cut string is column 2 + 1 + 4 = 7. When
                         // searching up, or when the line was searched whole, the kept part starts at
                         // column 1, so no shift is needed.
-                        int nResultCol = !searchUp && maxIndex >= 0 && maxIndex <= items[syllableIndex].Length ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
-                        results.Add(new SRResult(syllableIndex + 1, nResultCol, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
+                        int nResultCol = !searchUp && maxIndex >= 0 && maxIndex <= items[lineIndex].Length ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
+                        results.Add(new SRResult(lineIndex + 1, nResultCol, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
                             (int)STCommon.PouType.PT_BODY_SEARCH, text.Length, pouName, mc.Value, string.Empty));
 
                         FindResult searchResult = new FindResult();
 
                         searchResult.Result = mc;
-                        searchResult.StartPoint = Parser.BaseStream.GetParsePoint(syllableIndex + 1, nResultCol, true);
-                        searchResult.EndPoint = Parser.BaseStream.GetParsePoint(syllableIndex + 1, nResultCol + text.Length, true);
+                        searchResult.StartPoint = Parser.BaseStream.GetParsePoint(lineIndex + 1, nResultCol, true);
+                        searchResult.EndPoint = Parser.BaseStream.GetParsePoint(lineIndex + 1, nResultCol + text.Length, true);
 
                         MarkSearchResult(searchResult,searchUp);
                         return FindNextResult.Success;
@@ -1363,11 +1363,11 @@ namespace PLCWinForm.STEditor
                     // 移动到下一行
                     if (searchUp)
                     {
-                        syllableIndex--;
+                        lineIndex--;
                     }
                     else
                     {
-                        syllableIndex++;
+                        lineIndex++;
                     }
 
                     // Only the starting line is limited by the previous column; every following
@@ -1403,7 +1403,7 @@ namespace PLCWinForm.STEditor
         public FindNextResult Replace(string pouName, bool declar, string findText, string replaceText, bool caseSensitive, bool wholeWord, bool searchInHidden, bool searchUp,
             bool replaceAll, int preLineNumber, int preColNumber, List<SRResult> results)
         {
-            if(findText.Length == 0 || findText.Length == 0)
+            if(findText.Length == 0)
             {
                 return FindNextResult.Failed;
             }
@@ -1432,14 +1432,14 @@ namespace PLCWinForm.STEditor
             {
                 bool bMatch = false;
                 List<SRResult> tempResults = new List<SRResult>();
-                int syllableIndex = searchUp ? items.Count() - 1 : 0;
-                while (syllableIndex >= 0 && syllableIndex < items.Count())
+                int lineIndex = searchUp ? items.Count() - 1 : 0;
+                while (lineIndex >= 0 && lineIndex < items.Count())
                 {
-                    MatchCollection mc = regex.Matches(items[syllableIndex]);
+                    MatchCollection mc = regex.Matches(items[lineIndex]);
                     if (mc.Count > 0)
                     {
                         bMatch = true;
-                        string strnewtxt = items[syllableIndex];
+                        string strnewtxt = items[lineIndex];
                         int offset = 0;
                         for (int i = 0; i < mc.Count; i++)
                         {
@@ -1447,7 +1447,7 @@ namespace PLCWinForm.STEditor
                             // column is that value + 1, because editor columns start at 1.
                             int nResultCol = mc[i].Index + offset;
                             strnewtxt = strnewtxt.Substring(0, nResultCol) + replaceText + strnewtxt.Substring(nResultCol + mc[i].Value.Length);
-                            tempResults.Add(new SRResult(syllableIndex + 1, nResultCol + 1, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
+                            tempResults.Add(new SRResult(lineIndex + 1, nResultCol + 1, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
                                 (int)STCommon.PouType.PT_BODY_SEARCH, replaceText.Length, pouName, mc[i].Value, replaceText));
                             // Searching forward, each replacement shifts the rest of the line by
                             // (replaceText.Length - findText.Length), and match indexes refer to
@@ -1457,15 +1457,15 @@ namespace PLCWinForm.STEditor
                             // edits never move later ones and no offset is added.
                             offset = searchUp ? offset : offset + replaceText.Length - findText.Length;
                         }
-                        items[syllableIndex] = strnewtxt;
+                        items[lineIndex] = strnewtxt;
                     }
                     if (searchUp)
                     {
-                        syllableIndex--;
+                        lineIndex--;
                     }
                     else
                     {
-                        syllableIndex++;
+                        lineIndex++;
                     }
                 }
 
@@ -1484,12 +1484,12 @@ namespace PLCWinForm.STEditor
                                 // left was replaced.
                                 if (colNumberList.Count > 1)
                                 {
-                                    foreach (var (value1, indexInList) in colNumberList.Select((item, i) => (item, i)))
+                                    foreach (var (lineResult, indexInList) in colNumberList.Select((item, i) => (item, i)))
                                     {
                                         // Example: three matches on one line stored right to left,
                                         // with a delta of +1. The rightmost (index 0) gets +2, the
                                         // middle one +1, the leftmost +0.
-                                        value1.ColNumber += (colNumberList.Count - indexInList - 1) * (replaceText.Length - findText.Length);
+                                        lineResult.ColNumber += (colNumberList.Count - indexInList - 1) * (replaceText.Length - findText.Length);
                                     }
                                 }
 
@@ -1507,9 +1507,9 @@ namespace PLCWinForm.STEditor
                         // 处理最后一行的残余
                         if (colNumberList.Count > 1)
                         {
-                            foreach (var (value1, indexInList) in colNumberList.Select((value, i) => (value, i)))
+                            foreach (var (lineResult, indexInList) in colNumberList.Select((value, i) => (value, i)))
                             {
-                                value1.ColNumber += (colNumberList.Count - indexInList - 1) * (replaceText.Length - findText.Length);
+                                lineResult.ColNumber += (colNumberList.Count - indexInList - 1) * (replaceText.Length - findText.Length);
                             }
                         }
                     }
@@ -1535,13 +1535,13 @@ namespace PLCWinForm.STEditor
             else
             {
                 // 起始行
-                int syllableIndex = preLineNumber <= 0 ? (searchUp ? items.Count() - 1 : 0) : preLineNumber - 1;
+                int lineIndex = preLineNumber <= 0 ? (searchUp ? items.Count() - 1 : 0) : preLineNumber - 1;
                 // 起始位置
                 int maxIndex = preColNumber <= 0 ? 0 : preColNumber - 1;
 
-                while (syllableIndex >= 0 && syllableIndex < items.Count())
+                while (lineIndex >= 0 && lineIndex < items.Count())
                 {
-                    string item = items[syllableIndex];
+                    string item = items[lineIndex];
                     if(maxIndex >= 0 && maxIndex <= item.Length)
                     {
                         item = searchUp ? item.Substring(0, maxIndex) : item.Substring(maxIndex, item.Length - maxIndex);
@@ -1550,21 +1550,21 @@ namespace PLCWinForm.STEditor
                     Match mc = regex.Match(item);
                     if (mc.Success)
                     {
-                        int nResultCol = !searchUp && maxIndex >= 0 && maxIndex <= items[syllableIndex].Length ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
-                        results.Add(new SRResult(syllableIndex + 1, nResultCol, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
+                        int nResultCol = !searchUp && maxIndex >= 0 && maxIndex <= items[lineIndex].Length ? (mc.Index + 1 + maxIndex) : (mc.Index + 1);
+                        results.Add(new SRResult(lineIndex + 1, nResultCol, 0, declar ? (int)STCommon.PouType.PT_DECL_SEARCH :
                             (int)STCommon.PouType.PT_BODY_SEARCH, replaceText.Length, pouName, mc.Value, replaceText));
 
                         // nResultCol is 1-based, so nResultCol - 1 is the string index of the
                         // match in the full line, including the maxIndex part cut off before
                         // matching.
-                        items[syllableIndex] = items[syllableIndex].Substring(0, nResultCol - 1) + replaceText + items[syllableIndex].Substring(nResultCol - 1 + mc.Value.Length);
+                        items[lineIndex] = items[lineIndex].Substring(0, nResultCol - 1) + replaceText + items[lineIndex].Substring(nResultCol - 1 + mc.Value.Length);
                         Text = string.Join("\n", items);
 
                         FindResult searchResult = new FindResult();
 
                         searchResult.Result = mc;
-                        searchResult.StartPoint = Parser.BaseStream.GetParsePoint(syllableIndex + 1, nResultCol, true);
-                        searchResult.EndPoint = Parser.BaseStream.GetParsePoint(syllableIndex + 1, nResultCol + replaceText.Length, true);
+                        searchResult.StartPoint = Parser.BaseStream.GetParsePoint(lineIndex + 1, nResultCol, true);
+                        searchResult.EndPoint = Parser.BaseStream.GetParsePoint(lineIndex + 1, nResultCol + replaceText.Length, true);
 
                         MarkSearchResult(searchResult, searchUp);
                         UndoGroupClose();
@@ -1573,11 +1573,11 @@ namespace PLCWinForm.STEditor
                     // 移动到下一行
                     if (searchUp)
                     {
-                        syllableIndex--;
+                        lineIndex--;
                     }
                     else
                     {
-                        syllableIndex++;
+                        lineIndex++;
                     }
                     maxIndex = -1;
                 }
