@@ -1977,8 +1977,8 @@ namespace PLCWinForm.STEditor
             if (view != null)
             {
                 string varName = string.Empty;
-                string varMTText = string.Empty;
-                view.ModifyVarValue(varName, varMTText, true);
+                string dataType = string.Empty;
+                view.ModifyVarValue(varName, dataType, true);
             }
         }
 
@@ -2156,7 +2156,7 @@ namespace PLCWinForm.STEditor
                     // Items whose data type has no icon in the image list fall back to the
                     // "Default" icon.
                     controller.Items.Add(item.Text, item.Tip, item.InsertData, ContextChoiceController.Images[item.DataType] != null ? 
-                        (Image)ContextChoiceController.Images[item.DataType] : (Image)ContextChoiceController.Images["Default"]);
+                        ContextChoiceController.Images[item.DataType] : ContextChoiceController.Images["Default"]);
                 }
             }
         }
@@ -2329,7 +2329,7 @@ namespace PLCWinForm.STEditor
             // path is complete.
             if (previousLexem != null && previousLexem.Text.Equals("."))
             {
-                nestedIndex = ++nestedIndex;
+                nestedIndex++;
                 lexem = previousLexem;      // 对lexem重新赋值，变为“.”，进入下轮循环
                 return 1;
             }
