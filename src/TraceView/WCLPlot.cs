@@ -29,7 +29,7 @@ namespace PLCWinForm.TraceView
             var mm = t.Minutes;  //分钟
             var ss = t.Seconds; //秒
             var ms = t.Milliseconds; //毫秒
-            var ll = t.Ticks; //总100纳秒数
+            var ticks = t.Ticks; //总100纳秒数
             string retStr = string.Empty;
 
             if (day > 0)
@@ -45,7 +45,7 @@ namespace PLCWinForm.TraceView
                 retStr += mm + "min";
             }
 
-            retStr += t.Seconds + "s" + ms + "." + (ll % 10000 / 10).ToString("000") + "ms";
+            retStr += t.Seconds + "s" + ms + "." + (ticks % 10000 / 10).ToString("000") + "ms";
 
             return retStr;
         }
@@ -95,7 +95,7 @@ namespace PLCWinForm.TraceView
             var mm = t.Minutes;  //分钟
             var ss = t.Seconds; //秒
             var ms = t.Milliseconds; //毫秒
-            var ll = t.Ticks; //总100纳秒数
+            var ticks = t.Ticks; //总100纳秒数
 
             if (day > 0)
             {
@@ -111,23 +111,23 @@ namespace PLCWinForm.TraceView
             }
 
 
-            double startpoint = formsPlot1.Plot.GetAxisLimits().XMax;
-            double endpoint = formsPlot1.Plot.GetAxisLimits().XMin;
+            double right = formsPlot1.Plot.GetAxisLimits().XMax;
+            double left = formsPlot1.Plot.GetAxisLimits().XMin;
             // Visible span in ticks. Under 1 s it adds microsecond digits, under 15 s whole
             // milliseconds, and wider spans add none, so a sub-second tick then gives an empty
             // label or just "-".
-            double isample = startpoint - endpoint;
+            double span = right - left;
 
             if (ss >= 1)
             {
                 retStr += t.Seconds + "s";
             }
 
-            if (isample < System.TimeSpan.FromSeconds(1).Ticks)
+            if (span < System.TimeSpan.FromSeconds(1).Ticks)
             {
-                retStr += ms + "." + (ll % 10000 / 10).ToString("000") + "ms";
+                retStr += ms + "." + (ticks % 10000 / 10).ToString("000") + "ms";
             }
-            else if (isample < System.TimeSpan.FromSeconds(15).Ticks)
+            else if (span < System.TimeSpan.FromSeconds(15).Ticks)
             {
                 retStr += ms + "ms";
             }
@@ -170,10 +170,10 @@ namespace PLCWinForm.TraceView
                 string info = string.Empty;
 
                 {
-                    var (x1, y1, index1) = plotxy.GetPointNearestX(mouseCoordX);
+                    var (_, nearestY, _) = plotxy.GetPointNearestX(mouseCoordX);
                     // sName is added only when this second lookup returns the same Y as the chosen
                     // sample.
-                    if (YRet.CompareTo(y1) == 0)
+                    if (YRet.CompareTo(nearestY) == 0)
                     {
                         info += sName;
                     }
@@ -182,14 +182,14 @@ namespace PLCWinForm.TraceView
                 label1.Visible = false;//隐藏提示框
 
                 var mousePixel = e.Location;
-                double posX = formsPlot1.Plot.GetCoordinateX((float)mousePixel.X);
-                double posY = formsPlot1.Plot.GetCoordinateY((float)mousePixel.Y);
+                double posX = formsPlot1.Plot.GetCoordinateX(mousePixel.X);
+                double posY = formsPlot1.Plot.GetCoordinateY(mousePixel.Y);
 
-                int y2 = (int)formsPlot1.Plot.GetPixelY(YRet);
-                int x2 = (int)formsPlot1.Plot.GetPixelX(XRet);
+                int pixelY = (int)formsPlot1.Plot.GetPixelY(YRet);
+                int pixelX = (int)formsPlot1.Plot.GetPixelX(XRet);
 
                 // The tooltip appears only within 16 px of the nearest sample on both axes.
-                if (Math.Abs((mousePixel.Y - y2)) < 16 && Math.Abs((mousePixel.X - x2)) < 16)
+                if (Math.Abs(mousePixel.Y - pixelY) < 16 && Math.Abs(mousePixel.X - pixelX) < 16)
                 {
                     label1.Text = info + "\n" + "T:" + GetTickFormat(XRet) + ",V:" + GetTickFormatY(YRet);
                     // Places the label one label height below and 16 px right of the cursor,
