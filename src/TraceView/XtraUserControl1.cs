@@ -246,7 +246,7 @@ namespace PLCWinForm.TraceView
                     string filePath = sFilePrefix + _sGuid + ".sqlite";
 
                     //连接字符串
-                    int nNumber = this._info.ListSeries.Count;
+                    int nSeriesCount = this._info.ListSeries.Count;
                     SQLiteConnection.CreateFile(filePath);
                     string connectionString = "Data Source=" + filePath + ";Version=3;";
                     using (SQLiteConnection conn = new SQLiteConnection(connectionString))
@@ -259,7 +259,7 @@ namespace PLCWinForm.TraceView
                         // time cannot both be stored.
                         string sSql = "CREATE TABLE TestTable (Timestamp REAL PRIMARY KEY,";
                         //创建表的sql语句
-                        for (int i = 0; i < nNumber; i++)
+                        for (int i = 0; i < nSeriesCount; i++)
                         {
                             sSql += (" Value" + i + " REAL,");
                         }
@@ -401,20 +401,20 @@ namespace PLCWinForm.TraceView
         public string GetTickFormat(double dTime)
         {
             TimeSpan ts = new TimeSpan((long)dTime);
-            int dYears = ts.Days;
+            int dDays = ts.Days;
             int dHours = ts.Hours;
             int dMinutes = ts.Minutes;
             int dSecond = ts.Seconds;
             int dMilisecond = ts.Milliseconds;
-            long dMicrosecond = ts.Ticks;
+            long dTicks = ts.Ticks;
 
 
             string sTick_left = String.Empty;
 
             //分秒格式
-            if (dYears > 0)
+            if (dDays > 0)
             {
-                sTick_left += dYears.ToString() + "d" + dHours.ToString() + "h" + dMinutes + "min";
+                sTick_left += dDays.ToString() + "d" + dHours.ToString() + "h" + dMinutes + "min";
             }
             else if (dHours > 0)
             {
@@ -426,7 +426,7 @@ namespace PLCWinForm.TraceView
             }
             // Ticks % 10000 is the part below one millisecond; dividing by 10 turns it into
             // microseconds.
-            sTick_left += ts.Seconds.ToString() + "s" + dMilisecond.ToString() + "." + (dMicrosecond % 10000 / 10).ToString("000") + "ms";
+            sTick_left += ts.Seconds.ToString() + "s" + dMilisecond.ToString() + "." + (dTicks % 10000 / 10).ToString("000") + "ms";
 
             return sTick_left;
         }
@@ -464,17 +464,17 @@ namespace PLCWinForm.TraceView
                 return trick;
             }
             TimeSpan ts = new TimeSpan((long)dTime);
-            int dYears = ts.Days;
+            int dDays = ts.Days;
             int dHours = ts.Hours;
             int dMinutes = ts.Minutes;
             int dSecond = ts.Seconds;
             int dMilisecond = ts.Milliseconds;
-            long dMicrosecond = ts.Ticks;
+            long dTicks = ts.Ticks;
 
 
-            if (dYears > 0)
+            if (dDays > 0)
             {
-                trick += dYears.ToString() + "d" + dHours.ToString() + "h" + dMinutes + "m";
+                trick += dDays.ToString() + "d" + dHours.ToString() + "h" + dMinutes + "m";
             }
             else if (dHours > 0)
             {
@@ -495,7 +495,7 @@ namespace PLCWinForm.TraceView
             }
             if (dLength < TimeSpan.FromSeconds(1).Ticks)
             {
-                trick = trick +  dMilisecond.ToString() + "." + (dMicrosecond % 10000 / 10).ToString("000") + "ms";
+                trick = trick +  dMilisecond.ToString() + "." + (dTicks % 10000 / 10).ToString("000") + "ms";
             }
             else if (dLength < TimeSpan.FromSeconds(15).Ticks)
             {
@@ -685,7 +685,7 @@ namespace PLCWinForm.TraceView
                 {
                     // The column count comes from the current series list and must match the count
                     // CreateDb used for TestTable.
-                    int nNumber = this._info.ListSeries.Count;
+                    int nSeriesCount = this._info.ListSeries.Count;
 
                     lock (_syncDb)
                     {
@@ -708,16 +708,16 @@ namespace PLCWinForm.TraceView
                             {
                                 // SQL插入语句
                                 string insertQuery = "INSERT OR IGNORE INTO TestTable (Timestamp,"; 
-                                string sParaestParame = " VALUES(@timestamp,";
-                                for (int j = 0; j < nNumber; j++)
+                                string valuesClause = " VALUES(@timestamp,";
+                                for (int j = 0; j < nSeriesCount; j++)
                                 {
                                     insertQuery += (" Value" + j + ",");
-                                    sParaestParame += (" @value" + j + ",");
+                                    valuesClause += (" @value" + j + ",");
                                 }
                                 insertQuery += " Level)";
-                                sParaestParame += (" @Level)");
+                                valuesClause += (" @Level)");
 
-                                using (SQLiteCommand cmd = new SQLiteCommand(insertQuery + sParaestParame, conn))
+                                using (SQLiteCommand cmd = new SQLiteCommand(insertQuery + valuesClause, conn))
                                 {
                                     // Rows with no values are not written.
                                     if (tmpBufferData[i].ListValues.Count <= 0) continue;
@@ -725,7 +725,7 @@ namespace PLCWinForm.TraceView
                                     // Stored ×10 like the plot arrays, on the same primary key as
                                     // in DataSaveLoop.
                                     cmd.Parameters.AddWithValue("@timestamp", tmpBufferData[i].Time* 10);
-                                    for (int j = 0; j < nNumber; j++)
+                                    for (int j = 0; j < nSeriesCount; j++)
                                     {
                                         if (j < tmpBufferData[i].ListValues.Count)
                                         {
@@ -1283,7 +1283,7 @@ namespace PLCWinForm.TraceView
                     transaction = conn.BeginTransaction();
                     // 执行SQL查询
                     string sql = "SELECT * FROM ConfigTable";
-                    bool bFileError = false;
+                    bool bConfigRead = false;
                     using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
                     {
                         Console.WriteLine("SELECT * FROM ConfigTable is done!");
@@ -1293,13 +1293,13 @@ namespace PLCWinForm.TraceView
                             SQLiteDataReader reader = cmd.ExecuteReader();
                             while (reader.Read())
                             {
-                                // A row with 10 or fewer columns ends the loop; bFileError is set
+                                // A row with 10 or fewer columns ends the loop; bConfigRead is set
                                 // only after a usable row.
                                 if (10 >= reader.FieldCount)
                                 {
                                     break;
                                 }
-                                bFileError = true;
+                                bConfigRead = true;
 
                                 info.ID = reader.GetInt32(0); 
                                 info.Name = reader.GetString(1);
@@ -1322,7 +1322,7 @@ namespace PLCWinForm.TraceView
                         }
 
                     }
-                    if (bFileError == false)
+                    if (bConfigRead == false)
                     {
                         return -1;
                     }
@@ -1478,10 +1478,10 @@ namespace PLCWinForm.TraceView
             }
 
             // dMin starts at 100000000 ticks (10 s) and keeps that value when no gap is smaller.
-            double dAve = 0, dSum = 0,  dMax = 0, dMin = 100000000, tmpTottime = 0,dTemp=0, dDev=0;
+            double dAve = 0, dSum = 0,  dMax = 0, dMin = 100000000, dPrevTime = 0,dTemp=0, dDev=0;
             for (int i = 0; i < _nextPointIndex; i++)
             {
-                dSum += _times[i] - (i > 0 ? _times[i - 1] : tmpTottime);
+                dSum += _times[i] - (i > 0 ? _times[i - 1] : dPrevTime);
             }
             if (_nextPointIndex != 0)
             {
@@ -1489,8 +1489,8 @@ namespace PLCWinForm.TraceView
             }
             for (int i = 0; i < _nextPointIndex; i++)
             {
-                double tmp = _times[i] - tmpTottime;
-                tmpTottime = _times[i];
+                double tmp = _times[i] - dPrevTime;
+                dPrevTime = _times[i];
 
                 dTemp += tmp;
                 dMax = Math.Max(dMax, tmp);
@@ -1653,19 +1653,19 @@ namespace PLCWinForm.TraceView
                 {
                     int nTop = 0;
                     int nSize = 3;
-                    int nNum = 0;
+                    int nShown = 0;
                     for (int i = 0; i < _info.ListSeries.Count; ++i)
                     {
                         if (_info.ListSeries[i].Show)
                         {
-                            nNum++;
+                            nShown++;
                         }
                     }
                     // nSize is zero only when no series is shown, and then no chart reaches the
                     // division below.
-                    if (nNum < nSize)
+                    if (nShown < nSize)
                     {
-                        nSize = nNum;
+                        nSize = nShown;
                     }
                     else
                     {
@@ -2001,7 +2001,7 @@ namespace PLCWinForm.TraceView
         public void DataSaveLoop()
         {
             List<SimpleDataPoint> tmpBufferData = new();
-            int nNumber = this._info.ListSeries.Count;
+            int nSeriesCount = this._info.ListSeries.Count;
 
             while (this._generatingEnabled)
             {
@@ -2045,14 +2045,14 @@ namespace PLCWinForm.TraceView
                                 {
                                     // SQL插入语句
                                     string insertQuery = "INSERT OR IGNORE INTO TestTable (Timestamp,";
-                                    string sParaestParame = " VALUES(@timestamp,";
-                                    for (int j = 0; j < nNumber; j++)
+                                    string valuesClause = " VALUES(@timestamp,";
+                                    for (int j = 0; j < nSeriesCount; j++)
                                     {
                                         insertQuery += (" Value" + j + ",");
-                                        sParaestParame += (" @value" + j + ",");
+                                        valuesClause += (" @value" + j + ",");
                                     }
                                     insertQuery += " Level)";
-                                    sParaestParame += (" @Level)");
+                                    valuesClause += (" @Level)");
                                     // The flag is checked per row, so Stop1 does not have to wait
                                     // for a long batch.
                                     if (!this._generatingEnabled)
@@ -2060,7 +2060,7 @@ namespace PLCWinForm.TraceView
                                         lock (_syncData) _bufferData.InsertRange(0, tmpBufferData.GetRange(i, tmpBufferData.Count - i)); // Stop writes the rest
                                         break;
                                     }
-                                    using (SQLiteCommand cmd = new SQLiteCommand(insertQuery + sParaestParame, conn))
+                                    using (SQLiteCommand cmd = new SQLiteCommand(insertQuery + valuesClause, conn))
                                     {
                                         if (tmpBufferData[i].ListValues.Count <= 0) continue;
                                         cmd.Parameters.AddWithValue("@TestTable", i % 2);
@@ -2069,7 +2069,7 @@ namespace PLCWinForm.TraceView
                                         // Timestamp is the primary key, so a sample with a
                                         // repeated time is left out and the first one kept.
                                         cmd.Parameters.AddWithValue("@timestamp", tmpBufferData[i].Time * 10);
-                                        for (int j = 0; j < nNumber; j++)
+                                        for (int j = 0; j < nSeriesCount; j++)
                                         {
                                             if (j < tmpBufferData[i].ListValues.Count)
                                             {
@@ -2121,17 +2121,17 @@ namespace PLCWinForm.TraceView
 
             long recordTime = 0;
             PlcBridge.ManageWrapper.getTraceData(sname,ref listData,ref recordTime);
-            UInt64 timeer = (UInt64)recordTime;
+            UInt64 triggerTime = (UInt64)recordTime;
             // recordTime comes back as UInt64.MaxValue when there is no record event. Any other
             // value uses the same unit as the sample times, hence the ×10 when it is placed on the
             // axis.
-            if (timeer != UInt64.MaxValue)
+            if (triggerTime != UInt64.MaxValue)
             {
                 // A marker is added only when the trigger time changes. Stop and Stop0 reset
                 // _nRecordTime to MaxValue, so the first trigger after a restart is always drawn.
-                if (this._nRecordTime != timeer)
+                if (this._nRecordTime != triggerTime)
                 {
-                    this._nRecordTime = timeer;
+                    this._nRecordTime = triggerTime;
 
                     for (int i = 0; i < this._listVlines.Count; i++)
                     {
@@ -2142,7 +2142,7 @@ namespace PLCWinForm.TraceView
                             // remove it again. The charts belong to the UI thread, so the buffer
                             // thread hands the line over to it.
                             int n = i;
-                            Action addLine = () => this._listVlines[n].Add(this._listFormPlots[n].Plot.AddVerticalLine(timeer * 10, System.Drawing.Color.DarkSeaGreen, 5, ScottPlot.LineStyle.Solid));
+                            Action addLine = () => this._listVlines[n].Add(this._listFormPlots[n].Plot.AddVerticalLine(triggerTime * 10, System.Drawing.Color.DarkSeaGreen, 5, ScottPlot.LineStyle.Solid));
                             if (this.InvokeRequired) this.BeginInvoke(addLine); else addLine();
 
                         }
@@ -2170,14 +2170,14 @@ namespace PLCWinForm.TraceView
                     for (int j = 1; j < listData[i].Count; j++)
                     {                       
                         double data = listData[i][j];
-                        Int64 dataTmp = listData[i][j];
+                        Int64 rawValue = listData[i][j];
                         if (j - 1 >= 0 && j-1<this._info.ListSeries.Count)
                         {
                             if (this._info.ListSeries[j - 1].DataType == 0)
                             {
                                 // DataType 0 keeps only the lowest bit. The C# remainder keeps the
                                 // sign, so a negative odd raw value becomes -1.
-                                data = dataTmp % 2;
+                                data = rawValue % 2;
                             }
                             else if (this._info.ListSeries[j - 1].DataType == (int)EnumDataType.enumDtUInt64)
                             {
@@ -2186,7 +2186,7 @@ namespace PLCWinForm.TraceView
                                 // For UInt64 the 8 raw bytes are reinterpreted, not converted, so
                                 // a raw -1 reads as 18446744073709551615, about 1.8447e19 as a
                                 // double.
-                                Buffer.MemoryCopy(&dataTmp, pToUInt64, sizeof(Int64), sizeof(UInt64));
+                                Buffer.MemoryCopy(&rawValue, pToUInt64, sizeof(Int64), sizeof(UInt64));
                                 data = ulongVal;
                             }
                             else if (this._info.ListSeries[j - 1].DataType == (int)EnumDataType.enumDtReal)
@@ -2195,7 +2195,7 @@ namespace PLCWinForm.TraceView
                                 float* pToFloat = &floatVal;
                                 // For REAL only the first 4 bytes of the 64-bit word are read as a
                                 // float; on little-endian Windows those are the low 32 bits.
-                                Buffer.MemoryCopy(&dataTmp, pToFloat, sizeof(float), sizeof(float));
+                                Buffer.MemoryCopy(&rawValue, pToFloat, sizeof(float), sizeof(float));
                                 data = floatVal;
                             }
                             else if (this._info.ListSeries[j - 1].DataType == (int)EnumDataType.enumDtLReal)
@@ -2206,7 +2206,7 @@ namespace PLCWinForm.TraceView
                                 // For LREAL all 8 bytes are taken as an IEEE double bit pattern.
                                 // Any other DataType falls through and plots the signed integer
                                 // value as it is.
-                                Buffer.MemoryCopy(&dataTmp, pToDouble, sizeof(Int64), sizeof(double));
+                                Buffer.MemoryCopy(&rawValue, pToDouble, sizeof(Int64), sizeof(double));
                                 data = doubleVal;
                             }
                         }
@@ -2777,12 +2777,12 @@ namespace PLCWinForm.TraceView
 
             double mouseTime = formsPlot1.Plot.GetCoordinateX(mousePoint.X);
             double mouseValue = formsPlot1.Plot.GetCoordinateY(mousePoint.Y);
-            int nTopMousetValue = (int)formsPlot1.Plot.GetPixelY(valY);
+            int nTopValue = (int)formsPlot1.Plot.GetPixelY(valY);
             int nLeftTime = (int)formsPlot1.Plot.GetPixelX((float)(valX));
 
             // Shown only within 16 px vertically and under 1 px horizontally, that is, with the
             // cursor on the sample's own pixel column.
-            if (Math.Abs(mousePoint.Y - nTopMousetValue) < 16 && Math.Abs(mousePoint.X - nLeftTime) < 1)
+            if (Math.Abs(mousePoint.Y - nTopValue) < 16 && Math.Abs(mousePoint.X - nLeftTime) < 1)
             {
                 label1.Text = sData + "\nT:" + GetTickFormat(valX) + ",V:" + GetTickFormatY(valY);
                 mousePoint.Y += label1.Height;
@@ -2844,10 +2844,10 @@ namespace PLCWinForm.TraceView
 
                 double mouseTime = this._listFormPlots[1].Plot.GetCoordinateX(mousePoint.X);
                 double mouseValue = _listFormPlots[1].Plot.GetCoordinateY(mousePoint.Y);
-                int nTopMousetValue = (int)_listFormPlots[1].Plot.GetPixelY(valY);
+                int nTopValue = (int)_listFormPlots[1].Plot.GetPixelY(valY);
                 int nLeftTime = (int)_listFormPlots[1].Plot.GetPixelX((float)(valX));
 
-                if (Math.Abs(mousePoint.Y - nTopMousetValue) < 16 && Math.Abs(mousePoint.X - nLeftTime) < 16)
+                if (Math.Abs(mousePoint.Y - nTopValue) < 16 && Math.Abs(mousePoint.X - nLeftTime) < 16)
                 {
                     label1.Text = sData + "\nT:" + GetTickFormat(valX) + ",V:" + GetTickFormatY(valY);
                     mousePoint.Y += label1.Height;
@@ -3094,10 +3094,10 @@ namespace PLCWinForm.TraceView
                     info.ConditionType = Convert.ToInt32(sConditionType);
                 }
 
-                String sTrackCount = rootNode.SelectSingleNode("//TraceCount")?.InnerText;
-                if (sTrackCount!= String.Empty)
+                String sTraceCount = rootNode.SelectSingleNode("//TraceCount")?.InnerText;
+                if (sTraceCount!= String.Empty)
                 {
-                    info.TraceCount = Convert.ToInt32(sTrackCount);
+                    info.TraceCount = Convert.ToInt32(sTraceCount);
                 }
 
                 info.ConditionVarName = rootNode.SelectSingleNode("//ConditionVarName")?.InnerText;
