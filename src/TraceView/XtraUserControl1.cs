@@ -55,7 +55,7 @@ namespace PLCWinForm.TraceView
         List<SimpleDataPoint>                 _buffer      = new();
         bool                           _generatingEnabled = false;
         bool                           _bSendHeartBeat = false;
-        bool                           _bSingalMode = true;
+        bool                           _bSingleMode = true;
         string                         _sGuid = String.Empty;
         string                         _sTitle = String.Empty;
         /// <summary>
@@ -208,9 +208,9 @@ namespace PLCWinForm.TraceView
             tmpChart.Plot.XAxis.SetZoomOutLimit(TimeSpan.FromSeconds(100).Ticks);
             tmpChart.Plot.XAxis.SetZoomInLimit(25000);
 
-            tmpChart.MouseWheel += FormsPlot1_MouseWheel1;
+            tmpChart.MouseWheel += AddedPlot_MouseWheel;
             tmpChart.MouseDown += FormsPlot1_MouseDown;
-            tmpChart.MouseUp += FormsPlot1_test;
+            tmpChart.MouseUp += ReloadViewFromDb;
             tmpChart.TabIndex = 2 + _listFormPlots.Count;
 
             tmpChart.Hide();
@@ -599,7 +599,7 @@ namespace PLCWinForm.TraceView
                 }
                 _listSignalPlotMulti[i].IsVisible = true;
             }
-            if (_bSingalMode)
+            if (_bSingleMode)
             {
                 for (int i = 0; i < _listSignalPlot.Count; i++)
                 {
@@ -630,7 +630,7 @@ namespace PLCWinForm.TraceView
                 if (i < _listFormPlots.Count)
                 {
                     String sTitle = _info.ListSeries[i].Name + ":";
-                    if (i == 0 && this._bSingalMode)
+                    if (i == 0 && this._bSingleMode)
                     {
                         sTitle = String.Empty;
                     }
@@ -760,7 +760,7 @@ namespace PLCWinForm.TraceView
                     if (i < this._listFormPlots.Count)
                     {
                         String sTitle = this._info.ListSeries[i].Name;
-                        if (i == 0 && this._bSingalMode)
+                        if (i == 0 && this._bSingleMode)
                         {
                             sTitle = String.Empty;
                         }
@@ -1630,7 +1630,7 @@ namespace PLCWinForm.TraceView
                 this.Height = height;
                 this.Width = width;
 
-                if (_bSingalMode)
+                if (_bSingleMode)
                 {
                     formsPlot1.Height = this.Height;
                     formsPlot1.Width = this.Width;
@@ -1776,7 +1776,7 @@ namespace PLCWinForm.TraceView
                 if (i < this._listFormPlots.Count)
                 {
                     String sTemp = this._info.ListSeries[i].Name;
-                    if (i == 0 && this._bSingalMode)
+                    if (i == 0 && this._bSingleMode)
                     {
                         sTemp = String.Empty;
                     }
@@ -1850,7 +1850,7 @@ namespace PLCWinForm.TraceView
 
         public void SwitchChannel()
         {
-            SwitchChannel(this._bSingalMode);
+            SwitchChannel(this._bSingleMode);
         }
 
         /// <summary>
@@ -1860,7 +1860,7 @@ namespace PLCWinForm.TraceView
         public void SwitchChannel(bool bSingle)
         {
             Console.WriteLine("switch channel:" + bSingle);
-            this._bSingalMode = bSingle;
+            this._bSingleMode = bSingle;
             ChangeSize(this.Height, this.Width);
             for (int i = 0; i < this._info.ListSeries.Count; i++)
             {
@@ -1871,7 +1871,7 @@ namespace PLCWinForm.TraceView
                     {
                         sTemp += ":";
                     }
-                    if (i == 0 && this._bSingalMode)
+                    if (i == 0 && this._bSingleMode)
                     {
                         sTemp = String.Empty;
                     }
@@ -2508,7 +2508,7 @@ namespace PLCWinForm.TraceView
         /// extended by 10000 ticks (1 ms); it also returns when the database file is missing. It is
         /// wired to left mouse-up and the wheel on formsPlot1, and to any mouse-up on added charts.
         /// </summary>
-        private void FormsPlot1_test(object sender, EventArgs e)
+        private void ReloadViewFromDb(object sender, EventArgs e)
         {
             // Code which will run after the scroll. Eg. Loading data, and refreshing plot
             double dRightValue = this.formsPlot1.Plot.GetAxisLimits().XMax;
@@ -2688,7 +2688,7 @@ namespace PLCWinForm.TraceView
             {
                 return;
             }
-            this.FormsPlot1_test(sender, e);
+            this.ReloadViewFromDb(sender, e);
         }
 
         /// <summary>
@@ -2701,7 +2701,7 @@ namespace PLCWinForm.TraceView
             double dLength = dRightValue - dLeftValue;
             this._dShowLength = dLength;
             Console.WriteLine("wheel length:" + dLength);
-            this.FormsPlot1_test(sender, e);
+            this.ReloadViewFromDb(sender, e);
         }
 
 
@@ -2709,14 +2709,14 @@ namespace PLCWinForm.TraceView
         /// <summary>
         /// Wheel on an added chart. It reads formsPlot1's span, not the sender's.
         /// </summary>
-        private void FormsPlot1_MouseWheel1(object sender, MouseEventArgs e)
+        private void AddedPlot_MouseWheel(object sender, MouseEventArgs e)
         {
             double dRightValue = this.formsPlot1.Plot.GetAxisLimits().XMax;
             double dLeftValue = this.formsPlot1.Plot.GetAxisLimits().XMin;
             double dLength = dRightValue - dLeftValue;
             this._dShowLength = dLength;
 
-            this.FormsPlot1_test(sender, e);
+            this.ReloadViewFromDb(sender, e);
         }
 
         /// <summary>
