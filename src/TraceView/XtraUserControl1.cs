@@ -118,16 +118,13 @@ namespace PLCWinForm.TraceView
             InitializeComponent();
             _fpsBuffer = new double[10];
 
-            double[] tmpV = new double[600000];
-            _listV.Add(tmpV);
+            _listV.Add(new double[600000]);
 
             label1.Hide();
 
             // Series 0 plots _listV[0] against _times and stays hidden, with MaxRenderIndex 0,
             // until data arrives.
-            var scatter1 = formsPlot1.Plot.AddSignalXY(_times, _listV[0]);
-            
-            _listSignalPlot.Add(scatter1 as SignalPlotXY);
+            _listSignalPlot.Add(formsPlot1.Plot.AddSignalXY(_times, _listV[0]));
 
             
             // One extra white point 100 days left of zero. It is not kept in _listSignalPlot.
@@ -515,8 +512,7 @@ namespace PLCWinForm.TraceView
         /// </summary>
         public void AddSeries(int pointsCount, bool showProgressPanel)
         {
-            double[] tmpV = new double[600000];
-            _listV.Add(tmpV);
+            _listV.Add(new double[600000]);
 
             _listSignalPlot.Add(this.formsPlot1.Plot.AddSignalXY(this._times, this._listV[this._listV.Count-1]));
 
@@ -1005,9 +1001,8 @@ namespace PLCWinForm.TraceView
                 {
                     if (listVal.Count > 0)
                     {
-                        String strData = listVal[0];
                         XmlElement child_TimeStamps = xmlDoc.CreateElement("TimeStamps");
-                        child_TimeStamps.InnerText = strData;
+                        child_TimeStamps.InnerText = listVal[0];
                         childPLC.AppendChild(child_TimeStamps);
                     }
                 }
@@ -1017,9 +1012,7 @@ namespace PLCWinForm.TraceView
                 // + 1] belongs to this series.
                 if (listVal.Count > nCount + 1)
                 {
-                    String strData = listVal[nCount + 1];
-                    
-                    child_Values.InnerText = strData;
+                    child_Values.InnerText = listVal[nCount + 1];
                     childPLC.AppendChild(child_Values);
                     rootNode.AppendChild(childPLC);
                 }
@@ -1268,9 +1261,8 @@ namespace PLCWinForm.TraceView
         {
             try
             {
-                string databasePath = sFileName;
                 //连接字符串
-                string connectionString = "Data Source=" + databasePath + ";Version=3;";
+                string connectionString = "Data Source=" + sFileName + ";Version=3;";
                 using (SQLiteConnection conn = new SQLiteConnection(connectionString))
                 {
                     conn.Open();
@@ -1597,8 +1589,7 @@ namespace PLCWinForm.TraceView
             // 统计值
             for (int i = 0; i < _info.ListSeries.Count; i++)
             {
-                string strData = string.Empty;
-                listData.Add(strData);
+                listData.Add(string.Empty);
             }
             for (int i = 0; i < _info.ListSeries.Count; i++)
             {
@@ -1725,7 +1716,6 @@ namespace PLCWinForm.TraceView
             Stopwatch stopwatch = new Stopwatch();
 
             stopwatch.Start();
-            int num = this._listFormPlots.Count;
 
             for(int i = 0; i < this._info.ListSeries.Count; i++)
             {
@@ -2117,10 +2107,9 @@ namespace PLCWinForm.TraceView
         {
 
             List<List<long>> listData = new List<List<long>>();
-            string sname = this._sTitle;
 
             long recordTime = 0;
-            PlcBridge.ManageWrapper.getTraceData(sname,ref listData,ref recordTime);
+            PlcBridge.ManageWrapper.getTraceData(this._sTitle,ref listData,ref recordTime);
             UInt64 triggerTime = (UInt64)recordTime;
             // recordTime comes back as UInt64.MaxValue when there is no record event. Any other
             // value uses the same unit as the sample times, hence the ×10 when it is placed on the
@@ -2449,8 +2438,7 @@ namespace PLCWinForm.TraceView
                         List<double[]> tmpListV = new List<double[]>();
                         for (int i = 0; i < this._listV.Count; i++)
                         {
-                            double[] V = listData[i].ToArray();
-                            tmpListV.Add(V);
+                            tmpListV.Add(listData[i].ToArray());
                         }
                         // Rows overwrite the start of the arrays. Slots past nCount keep old data
                         // but are not drawn.
@@ -2618,8 +2606,7 @@ namespace PLCWinForm.TraceView
                         List<double[]> tmpListV = new List<double[]>();
                         for (int i = 0; i < this._listV.Count; i++)
                         {
-                            double[] V = listData[i].ToArray();
-                            tmpListV.Add(V);
+                            tmpListV.Add(listData[i].ToArray());
                         }
                         Array.Copy(T, _times, T.Length);
                         for (int i = 0; i < this._listV.Count; i++)
