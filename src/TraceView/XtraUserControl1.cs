@@ -498,10 +498,6 @@ namespace PLCWinForm.TraceView
             {
                 trick = trick + dMilisecond.ToString() + "ms";
             }
-            else
-            {
-                trick = trick;
-            }
             return trick;
         }
 
