@@ -793,7 +793,7 @@ namespace PLCWinForm.STEditor
             base.Dispose(disposing);
         }
 
-        public unsafe void TriggerAutoDeclaration(object sender,TextChangedEventArgs e)
+        public void TriggerAutoDeclaration(object sender,TextChangedEventArgs e)
         {
             // Ignores changes reported past the last line, since they have no line text to read.
             if (e.StartLine > Parser.TotalLines)
